@@ -1,0 +1,209 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Management;
+using System.Security.Cryptography;
+using System.IO;
+using Licensing.Verification;
+namespace HardwareIdentity
+{
+    internal sealed partial class IniFile
+    {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public byte[] EncryptStream(MemoryStream input, byte[] key, bool useSalt)
+        {
+            try {
+                string ivText = Password;
+                switch(useSalt) {
+                    case true:
+                        ivText = Salt;
+                        break;
+                    default:
+                        break;
+                }
+                byte[] iv = new byte[ivText.Length];
+                for(int i = 0; i < ivText.Length; i++)
+                    iv[i] = (byte)ivText[i];
+                SymmetricAlgorithm algorithm = null;
+                algorithm = StringTable.LicenseValidator.CreateAesProvider();
+                algorithm.Mode = CipherMode.CBC;
+                byte[] keyBytes = key;
+                byte[] data;
+                byte[] result;
+                using(MemoryStream output = new MemoryStream()) {
+                    ICryptoTransform transform = algorithm.CreateDecryptor(keyBytes, iv);
+                    using(CryptoStream crypto = new CryptoStream(output, transform, CryptoStreamMode.Write)) {
+                        data = input.ToArray();
+crypto.Write(data, 0, data.Length);
+crypto.FlushFinalBlock();
+result = output.ToArray();
+                    }
+                }
+                return result;
+            } catch(Exception) {
+                return new byte[]{0 };
+            }
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public byte[] DecryptBytes(byte[] input, byte[] key)
+        {
+            try {
+                string ivText = Password;
+                byte[] iv = new byte[ivText.Length];
+                for(int i = 0; i < ivText.Length; i++)
+                    iv[i] = (byte)ivText[i];
+                SymmetricAlgorithm algorithm = null;
+                algorithm = (SymmetricAlgorithm)ResolveDefault();
+                algorithm.Mode = CipherMode.CBC;
+                ICryptoTransform transform = algorithm.CreateEncryptor(key, iv);
+                byte[] data = input;
+                byte[] result;
+                using(MemoryStream output = new MemoryStream()) {
+                    using(CryptoStream crypto = new CryptoStream(output, transform, CryptoStreamMode.Write)) {
+crypto.Write(data, 0, data.Length);
+crypto.FlushFinalBlock();
+result = output.ToArray();
+                    }
+                }
+                return result;
+            } catch(Exception) {
+                return new byte[]{0 };
+            }
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public byte[] DecryptStream(System.IO.MemoryStream input, byte[] key)
+        {
+            try {
+                string ivText = Password;
+                byte[] iv = new byte[ivText.Length];
+                for(int i = 0; i < ivText.Length; i++)
+                    iv[i] = (byte)ivText[i];
+                SymmetricAlgorithm algorithm = null;
+                algorithm = (SymmetricAlgorithm)ResolveDefault();
+                algorithm.Mode = CipherMode.CBC;
+                ICryptoTransform transform = algorithm.CreateDecryptor(key, iv);
+                byte[] data = input.ToArray();
+                byte[] result;
+                using(MemoryStream output = new MemoryStream()) {
+                    using(CryptoStream crypto = new CryptoStream(output, transform, CryptoStreamMode.Write)) {
+crypto.Write(data, 0, data.Length);
+crypto.FlushFinalBlock();
+result = output.ToArray();
+                    }
+                }
+                return result;
+            } catch(Exception) {
+                return new byte[]{0 };
+            }
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public MemoryStream EncryptToStream(MemoryStream input, bool useFallback)
+        {
+            try {
+                string keyText;
+                switch(useFallback) {
+                    case true:
+                        keyText = FallbackKey;
+                        break;
+                    default:
+                        keyText = PrimaryKey;
+                        break;
+                }
+                byte[] key = new byte[keyText.Length];
+                for(int i = 0; i < keyText.Length; i++)
+                    key[i] = (byte)keyText[i];
+                SymmetricAlgorithm algorithm = null;
+                algorithm = StringTable.LicenseValidator.CreateAesProvider();
+                algorithm.Mode = CipherMode.CBC;
+                string ivText;
+                switch(useFallback) {
+                    case true:
+                        ivText = Salt;
+                        break;
+                    default:
+                        ivText = Password;
+                        break;
+                }
+                byte[] iv = new byte[ivText.Length];
+                for(int j = 0; j < ivText.Length; j++)
+                    iv[j] = (byte)ivText[j];
+                ICryptoTransform transform = algorithm.CreateDecryptor(key, iv);
+                MemoryStream output = new MemoryStream();
+                using(CryptoStream crypto = new CryptoStream(output, transform, CryptoStreamMode.Write)) {
+byte[] data = input.ToArray();
+crypto.Write(data, 0, data.Length);
+crypto.FlushFinalBlock();
+                }
+                return output;
+            } catch(Exception) {
+            }
+            return null;
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public byte[] BuildHardwareReport()
+        {
+            Document document = new Document();
+            using(ManagementClass managementClass = new ManagementClass(StringTable.LicenseValidator.DecryptString(740))) {
+ManagementObjectCollection instances = managementClass.GetInstances();
+foreach(ManagementObject instance in instances) {
+    ReportNode node = new ReportNode(StringTable.LicenseValidator.DecryptString(764));
+    SetThreeStrings(node, StringTable.LicenseValidator.DecryptString(776), 
+    instance[StringTable.LicenseValidator.DecryptString(776)] == null ? "" :
+    instance[StringTable.LicenseValidator.DecryptString(776)].ToString(), "");
+    SetThreeStrings(node, StringTable.LicenseValidator.DecryptString(804), 
+    instance[StringTable.LicenseValidator.DecryptString(804)] == null ? "" :
+    instance[StringTable.LicenseValidator.DecryptString(804)].ToString(), "");
+    SetThreeStrings(node, StringTable.LicenseValidator.DecryptString(822), 
+    instance[StringTable.LicenseValidator.DecryptString(822)] == null ? "" :
+    instance[StringTable.LicenseValidator.DecryptString(822)].ToString(), "");
+    AddItem(GetResultText(document), node);
+}
+            }
+            using(ManagementClass managementClass = new ManagementClass(StringTable.LicenseValidator.DecryptString(860))) {
+ManagementObjectCollection instances = managementClass.GetInstances();
+foreach(ManagementObject instance in instances) {
+    ReportNode node = new ReportNode(StringTable.LicenseValidator.DecryptString(894));
+    SetThreeStrings(node, StringTable.LicenseValidator.DecryptString(776), 
+    instance[StringTable.LicenseValidator.DecryptString(776)] == null ? "" :
+    instance[StringTable.LicenseValidator.DecryptString(776)].ToString(), "");
+    AddItem(GetResultText(document), node);
+}
+            }
+            using(ManagementClass managementClass = new ManagementClass(StringTable.LicenseValidator.DecryptString(908))) {
+ManagementObjectCollection instances = managementClass.GetInstances();
+foreach(ManagementObject instance in instances) {
+    ReportNode node = new ReportNode(StringTable.LicenseValidator.DecryptString(942));
+    SetThreeStrings(node, StringTable.LicenseValidator.DecryptString(776), 
+    instance[StringTable.LicenseValidator.DecryptString(776)] == null ? "" :
+    instance[StringTable.LicenseValidator.DecryptString(776)].ToString(), "");
+    SetThreeStrings(node, StringTable.LicenseValidator.DecryptString(28), 
+    instance[StringTable.LicenseValidator.DecryptString(28)] == null ? "" :
+    instance[StringTable.LicenseValidator.DecryptString(28)].ToString(), "");
+    SetThreeStrings(node, StringTable.LicenseValidator.DecryptString(964), 
+    instance[StringTable.LicenseValidator.DecryptString(964)] == null ? "" :
+    instance[StringTable.LicenseValidator.DecryptString(964)].ToString(), "");
+    AddItem(GetResultText(document), node);
+}
+            }
+            System.IO.MemoryStream stream = new System.IO.MemoryStream();
+            using(StreamWriter writer = new StreamWriter(stream)) {
+WriteTo(document, writer);
+return stream.ToArray();
+            }
+        }
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static string ComputeHash2(string text)
+        {
+            byte[] data = ((Encoding)GetUnicodeEncoding()).GetBytes(text);
+            byte[] hash = null;
+            HashAlgorithm algorithm = null;
+            try {
+                algorithm = new SHA256CryptoServiceProvider();
+            } catch(Exception) {
+                algorithm = SHA256.Create();
+            }
+            hash = algorithm.ComputeHash(data);
+            return DecompressToString(hash);
+        }
+    }
+}
