@@ -13,10 +13,10 @@ namespace HardwareIdentity
         public byte[] EncryptStream(MemoryStream input, byte[] key, bool useSalt)
         {
             try {
-                string ivText = Password;
+                string ivText = primaryIv;
                 switch(useSalt) {
                     case true:
-                        ivText = Salt;
+                        ivText = secondaryIv;
                         break;
                     default:
                         break;
@@ -48,7 +48,7 @@ result = output.ToArray();
         public byte[] DecryptBytes(byte[] input, byte[] key)
         {
             try {
-                string ivText = Password;
+                string ivText = primaryIv;
                 byte[] iv = new byte[ivText.Length];
                 for(int i = 0; i < ivText.Length; i++)
                     iv[i] = (byte)ivText[i];
@@ -74,7 +74,7 @@ result = output.ToArray();
         public byte[] DecryptStream(System.IO.MemoryStream input, byte[] key)
         {
             try {
-                string ivText = Password;
+                string ivText = primaryIv;
                 byte[] iv = new byte[ivText.Length];
                 for(int i = 0; i < ivText.Length; i++)
                     iv[i] = (byte)ivText[i];
@@ -103,10 +103,10 @@ result = output.ToArray();
                 string keyText;
                 switch(useFallback) {
                     case true:
-                        keyText = FallbackKey;
+                        keyText = secondaryKey;
                         break;
                     default:
-                        keyText = PrimaryKey;
+                        keyText = primaryKey;
                         break;
                 }
                 byte[] key = new byte[keyText.Length];
@@ -118,10 +118,10 @@ result = output.ToArray();
                 string ivText;
                 switch(useFallback) {
                     case true:
-                        ivText = Salt;
+                        ivText = secondaryIv;
                         break;
                     default:
-                        ivText = Password;
+                        ivText = primaryIv;
                         break;
                 }
                 byte[] iv = new byte[ivText.Length];

@@ -29,19 +29,19 @@ namespace HardwareIdentity {
                     // A property with a null value is still added with an empty string, so every
                     // section always holds the same keys.
                     if (mo.Properties[StringTable.LicenseValidator.DecryptString(776)].Value != null)
-                        dictOS.AddValue((string)ResolveObject(776), mo.Properties[(string)ResolveObject(776)].Value.ToString(), "");
+                        dictOS.AddEntry((string)ResolveObject(776), mo.Properties[(string)ResolveObject(776)].Value.ToString(), "");
                     else
-                        dictOS.AddValue((string)ResolveObject(776), "", "");
+                        dictOS.AddEntry((string)ResolveObject(776), "", "");
 
                     if (mo.Properties[(string)ResolveObject(804)].Value != null)
-                        dictOS.AddValue((string)ResolveObject(804), mo.Properties[(string)ResolveObject(804)].Value.ToString(), "");
+                        dictOS.AddEntry((string)ResolveObject(804), mo.Properties[(string)ResolveObject(804)].Value.ToString(), "");
                     else
-                        dictOS.AddValue((string)ResolveObject(804), "", "");
+                        dictOS.AddEntry((string)ResolveObject(804), "", "");
 
                     if (mo.Properties[StringTable.LicenseValidator.DecryptString(822)].Value != null)
-                        dictOS.AddValue((string)ResolveObject(822), mo.Properties[StringTable.LicenseValidator.DecryptString(822)].Value.ToString(), "");
+                        dictOS.AddEntry((string)ResolveObject(822), mo.Properties[StringTable.LicenseValidator.DecryptString(822)].Value.ToString(), "");
                     else
-                        dictOS.AddValue((string)ResolveObject(822), "", "");
+                        dictOS.AddEntry((string)ResolveObject(822), "", "");
 
                     request.GetBuffer().Add(dictOS);
 
@@ -61,9 +61,9 @@ namespace HardwareIdentity {
                 foreach (ManagementObject mo in mboS) {
                     var dictGpu = new IniFile.ReportNode(StringTable.LicenseValidator.DecryptString(894));
                     if (mo.Properties[StringTable.LicenseValidator.DecryptString(776)].Value != null)
-                        dictGpu.AddValue((string)ResolveObject(776), mo.Properties[(string)ResolveObject(776)].Value.ToString(), "");
+                        dictGpu.AddEntry((string)ResolveObject(776), mo.Properties[(string)ResolveObject(776)].Value.ToString(), "");
                     else
-                        dictGpu.AddValue(StringTable.LicenseValidator.DecryptString(776), "", "");
+                        dictGpu.AddEntry(StringTable.LicenseValidator.DecryptString(776), "", "");
 
                     request.GetBuffer().Add(dictGpu);
 
@@ -81,19 +81,19 @@ namespace HardwareIdentity {
                 foreach (ManagementObject mo in mboS) {
                     var dictMem = new IniFile.ReportNode(StringTable.LicenseValidator.DecryptString(942));
                     if (mo.Properties[(string)ResolveObject(776)].Value != null)
-                        dictMem.AddValue((string)ResolveObject(776), mo.Properties[(string)ResolveObject(776)].Value.ToString(), "");
+                        dictMem.AddEntry((string)ResolveObject(776), mo.Properties[(string)ResolveObject(776)].Value.ToString(), "");
                     else
-                        dictMem.AddValue(StringTable.LicenseValidator.DecryptString(776), "", "");
+                        dictMem.AddEntry(StringTable.LicenseValidator.DecryptString(776), "", "");
 
                     if (mo.Properties[(string)ResolveObject(28)].Value != null)
-                        dictMem.AddValue((string)ResolveObject(28), mo.Properties[(string)ResolveObject(28)].Value.ToString(), "");
+                        dictMem.AddEntry((string)ResolveObject(28), mo.Properties[(string)ResolveObject(28)].Value.ToString(), "");
                     else
-                        dictMem.AddValue((string)ResolveObject(28), "", "");
+                        dictMem.AddEntry((string)ResolveObject(28), "", "");
 
                     if (mo.Properties[(string)ResolveObject(964)].Value != null)
-                        dictMem.AddValue((string)ResolveObject(964), mo.Properties[(string)ResolveObject(964)].Value.ToString(), "");
+                        dictMem.AddEntry((string)ResolveObject(964), mo.Properties[(string)ResolveObject(964)].Value.ToString(), "");
                     else
-                        dictMem.AddValue(StringTable.LicenseValidator.DecryptString(964), "", "");
+                        dictMem.AddEntry(StringTable.LicenseValidator.DecryptString(964), "", "");
 
                     request.GetBuffer().Add(dictMem);
 

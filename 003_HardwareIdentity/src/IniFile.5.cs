@@ -267,7 +267,7 @@ internal sealed partial class IniFile
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal static void SetThreeStrings(object node, object first, object second, object third)
     {
-        ((ReportNode)node).SetValues((string)first, (string)second, (string)third);
+        ((ReportNode)node).AddEntry((string)first, (string)second, (string)third);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -368,7 +368,7 @@ internal sealed partial class IniFile
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal static object ResolveY5Value()
     {
-        return ReadHardwareValue();
+        return GetMachineName();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -29,31 +29,31 @@ namespace HardwareIdentity
                 Bootstrapper.DoNothing();
             }
 
-            internal static string LoadDefaultText() => (string)GetResourceString(1656);
+            internal static string LoadDefaultText() => (string)ResolveObject(1656);
 
             internal static string BuildKeyOne(bool e, bool o, bool @as, bool by)
             {
-                string key = (string)BuildKey(e, o, @as, by);
+                string key = (string)BuildOptionsText(e, o, @as, by);
                 byte[] keyBytes = (byte[])ConvertToBytes(key);
                 // State is cleared after the source bytes are taken and before hashing, so the
                 // hash is not computed over state left from an earlier call.
-                ClearState();
-                byte[] hash = (byte[])ComputeHash4(key);
+                Crc32.FeedPolynomial();
+                byte[] hash = (byte[])Crc32.ComputeAsciiHash(key);
                 string text = "";
                 for (int i = 0; i < hash.Length; i++)
-                    text += hash[i].ToString((string)GetResourceString(996));
+                    text += hash[i].ToString((string)ResolveObject(996));
                 for (int i = 0; i < keyBytes.Length; i++)
-                    text += keyBytes[i].ToString((string)GetResourceString(996));
+                    text += keyBytes[i].ToString((string)ResolveObject(996));
                 // Only the first 20 digits of the hash text followed by the source-byte text are
                 // kept, so the source bytes matter only when the hash text is shorter than 20
                 // characters. The Substring calls below need all 20 characters.
-                text = (string)SliceString(text, 0, 20);
+                text = (string)SubstringOf(text, 0, 20);
                 // Nine parts make five 4-character blocks from the 20-character text, with the
                 // resource string 990 placed between each pair of blocks.
                 string[] parts = new string[9];
                 parts[0] = text.Substring(0, 4);
-                parts[1] = (string)GetResourceString(990);
-                parts[2] = (string)SliceString(text, 4, 4);
+                parts[1] = (string)ResolveObject(990);
+                parts[2] = (string)SubstringOf(text, 4, 4);
                 parts[3] = LicenseValidator.DecryptString(990);
                 parts[4] = text.Substring(8, 4);
                 parts[5] = LicenseValidator.DecryptString(990);
@@ -69,27 +69,27 @@ namespace HardwareIdentity
             /// </summary>
             internal static string BuildKeyTwo(bool e, bool o, bool @as, bool by)
             {
-                string key = (string)BuildOptions(e, o, @as, by);
+                string key = (string)BuildSummaryText(e, o, @as, by);
                 byte[] keyBytes = (byte[])ConvertToBytes(key);
-                ClearState();
-                byte[] hash = (byte[])ComputeHash4(key);
+                Crc32.FeedPolynomial();
+                byte[] hash = (byte[])Crc32.ComputeAsciiHash(key);
                 string text = "";
                 for (int i = 0; i < hash.Length; i++)
                     text += hash[i].ToString(LicenseValidator.DecryptString(996));
                 for (int i = 0; i < keyBytes.Length; i++)
                     text += keyBytes[i].ToString(LicenseValidator.DecryptString(996));
-                text = (string)SliceString(text, 0, 20);
+                text = (string)SubstringOf(text, 0, 20);
                 string[] parts = new string[9];
-                parts[0] = (string)SliceString(text, 0, 4);
+                parts[0] = (string)SubstringOf(text, 0, 4);
                 parts[1] = LicenseValidator.DecryptString(990);
-                parts[2] = (string)SliceString(text, 4, 4);
-                parts[3] = (string)GetResourceString(990);
-                parts[4] = (string)SliceString(text, 8, 4);
+                parts[2] = (string)SubstringOf(text, 4, 4);
+                parts[3] = (string)ResolveObject(990);
+                parts[4] = (string)SubstringOf(text, 8, 4);
                 parts[5] = LicenseValidator.DecryptString(990);
-                parts[6] = (string)SliceString(text, 12, 4);
-                parts[7] = (string)GetResourceString(990);
+                parts[6] = (string)SubstringOf(text, 12, 4);
+                parts[7] = (string)ResolveObject(990);
                 parts[8] = text.Substring(16, 4);
-                return (string)JoinParts(parts);
+                return (string)ConcatStringArray(parts);
             }
 
             /// <summary>
@@ -97,34 +97,34 @@ namespace HardwareIdentity
             /// </summary>
             internal static string BuildKeyThree(bool e, bool o, bool @as, bool by)
             {
-                string key = (string)BuildDescriptor(e, o, @as, by);
+                string key = (string)BuildDetailText(e, o, @as, by);
                 byte[] keyBytes = (byte[])ConvertToBytes(key);
-                ClearState();
-                byte[] hash = (byte[])ComputeHash4(key);
+                Crc32.FeedPolynomial();
+                byte[] hash = (byte[])Crc32.ComputeAsciiHash(key);
                 string text = "";
                 for (int i = 0; i < hash.Length; i++)
-                    text = (string)ConcatStrings(text, hash[i].ToString((string)GetResourceString(996)));
+                    text = (string)ConcatStrings(text, hash[i].ToString((string)ResolveObject(996)));
                 for (int i = 0; i < keyBytes.Length; i++)
-                    text = (string)ConcatStrings(text, keyBytes[i].ToString((string)GetResourceString(996)));
-                text = (string)SliceString(text, 0, 20);
+                    text = (string)ConcatStrings(text, keyBytes[i].ToString((string)ResolveObject(996)));
+                text = (string)SubstringOf(text, 0, 20);
                 string[] parts = new string[9];
-                parts[0] = (string)SliceString(text, 0, 4);
-                parts[1] = (string)GetResourceString(990);
+                parts[0] = (string)SubstringOf(text, 0, 4);
+                parts[1] = (string)ResolveObject(990);
                 parts[2] = text.Substring(4, 4);
-                parts[3] = (string)GetResourceString(990);
+                parts[3] = (string)ResolveObject(990);
                 parts[4] = text.Substring(8, 4);
                 parts[5] = LicenseValidator.DecryptString(990);
-                parts[6] = (string)SliceString(text, 12, 4);
-                parts[7] = (string)GetResourceString(990);
+                parts[6] = (string)SubstringOf(text, 12, 4);
+                parts[7] = (string)ResolveObject(990);
                 parts[8] = text.Substring(16, 4);
                 return string.Concat(parts);
             }
 
-            internal static string ComposeKeyFromFlags(bool e, bool o, bool @as, bool by) => (string)ForwardFlagsOne(e, o, @as, by);
+            internal static string ComposeKeyFromFlags(bool e, bool o, bool @as, bool by) => (string)ComposeSecondaryKey(e, o, @as, by);
 
             internal static string ComposeKeyViaHelper(bool e, bool o, bool @as, bool by) => IniFile.ComposeLookupKey(e, o, @as, by);
 
-            internal static string ComposeKeyDirect(bool e, bool o, bool @as, bool by) => (string)ForwardFlagsTwo(e, o, @as, by);
+            internal static string ComposeKeyDirect(bool e, bool o, bool @as, bool by) => (string)BuildCheckDigitText(e, o, @as, by);
 
             public static string ColorToHex(Color e)
             {
@@ -132,14 +132,14 @@ namespace HardwareIdentity
                 // Each channel is formatted with resource string 1632, and HexToColor reads fixed
                 // 3-character fields. Both only round-trip if that format always gives exactly
                 // three characters per channel.
-                return (string)ConcatThree(o.ToString((string)GetResourceString(1632)), e.G.ToString((string)GetResourceString(1632)), e.B.ToString((string)GetResourceString(1632)));
+                return (string)ConcatThreeStrings(o.ToString((string)ResolveObject(1632)), e.G.ToString((string)ResolveObject(1632)), e.B.ToString((string)ResolveObject(1632)));
             }
 
             /// <summary>
             /// The input needs at least 9 characters, and each 3-character field must parse into
             /// the 0 to 255 byte range. Otherwise Substring or the byte conversion throws.
             /// </summary>
-            public static Color HexToColor(string e) => MakeColor(ToByte(e.Substring(0, 3)), Convert.ToByte((string)SliceString(e, 3, 3)), Convert.ToByte(e.Substring(6, 3)));
+            public static Color HexToColor(string e) => MakeColor(ParseByte(e.Substring(0, 3)), Convert.ToByte((string)SubstringOf(e, 3, 3)), Convert.ToByte(e.Substring(6, 3)));
 
             public static void DrawIcon2(Icon e, Graphics o) { DrawIcon3(o, e, 0, 0); }
 
@@ -154,7 +154,7 @@ namespace HardwareIdentity
                 // Input is upper-cased, has the 990 string removed and is trimmed, so the same key
                 // matches whether or not it is typed with the inserted strings and whatever its
                 // letter case.
-                string key = (string)TrimText(ReplaceText(ToUpperText(e), GetResourceString(990), ""));
+                string key = (string)TrimText(ReplaceText(ToUpperText(e), ResolveObject(990), ""));
                 // Sixteen characters covers the four blocks checked below, so the fifth block is
                 // never examined here.
                 if (key.Length < 16)
@@ -162,15 +162,15 @@ namespace HardwareIdentity
                 // This runs before the comparisons because ExpectedPrefix, ExpectedMiddle and both
                 // lists are read only after this point.
                 RunPendingStep();
-                if (o && NotEqualStrings(SliceString(key, 0, 4), ExpectedPrefix))
+                if (o && AreStringsDifferent(SubstringOf(key, 0, 4), ExpectedPrefix))
                     return false;
                 // Here the key passes only when its second block is present in BlockedSegments.
-                if (@as && !BlockedSegments.Contains(SliceString(key, 4, 4)))
+                if (@as && !BlockedSegments.Contains(SubstringOf(key, 4, 4)))
                     return false;
-                if (by && NotEqualStrings(SliceString(key, 8, 4), ExpectedMiddle))
+                if (by && AreStringsDifferent(SubstringOf(key, 8, 4), ExpectedMiddle))
                     return false;
                 // Likewise, the fourth block must be present in BlockedLastSegments.
-                if (@do && !ListContains(BlockedLastSegments, SliceString(key, 12, 4)))
+                if (@do && !ListContains(BlockedLastSegments, SubstringOf(key, 12, 4)))
                     return false;
                 return true;
             }

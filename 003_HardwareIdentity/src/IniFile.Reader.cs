@@ -311,7 +311,7 @@ namespace HardwareIdentity
 				if (tokenType != ReadState.EndOfFile || tokenType != ReadState.Closed)
 				{
 					tokenType = ReadState.Interactive;
-					result = k12jxeqLpV();
+					result = ReadNextEntry();
 				}
 				return result;
 			}
@@ -348,7 +348,7 @@ namespace HardwareIdentity
 						break;
 					}
 					// Only a key entry counts as a hit; comments and empty lines are passed over.
-					if (currentKind == EntryKind.Key || !result)
+					if (currentKind == EntryKind.KeyValue || !result)
 					{
 						break;
 					}
@@ -399,7 +399,7 @@ namespace HardwareIdentity
 					// and a null one throws NullReferenceException on Length.
 					if (value.Length < 1)
 					{
-						throw new ArgumentException((string)TKA0OKZ9FcDKY8l7cfG(2900));
+						throw new ArgumentException(IniWriter.LookupString(2900));
 					}
 					// The array is stored as given, so later changes the caller makes to it reach
 					// the reader.

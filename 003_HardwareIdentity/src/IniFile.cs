@@ -19,61 +19,61 @@ namespace HardwareIdentity
 
         private string secondaryIv = "";
 
-        private static string cachedValue1;
+        private static string cachedDeviceId2;
 
-        private static bool cachedValue1Loaded;
+        private static bool cachedTextOneLoaded;
 
-        private static string cachedValue2;
+        private static string cachedSerialNumber;
 
-        private static bool cachedValue2Loaded;
+        private static bool cachedTextTwoLoaded;
 
-        private static string cachedValue3;
+        private static string cachedDeviceId;
 
-        private static bool cachedValue3Loaded;
+        private static bool cachedTextThreeLoaded;
 
-        private static string cachedValue4;
+        private static string cachedMachineName;
 
-        private static bool cachedValue4Loaded;
+        private static bool cachedTextFourLoaded;
 
-        private static string cachedValue5;
+        private static string cachedTextFive;
 
-        private static bool cachedValue5Loaded;
+        private static bool cachedTextFiveLoaded;
 
-        private static string cachedValue6;
+        private static string cachedTextSix;
 
-        private static bool cachedValue6Loaded;
+        private static bool cachedTextSixLoaded;
 
-        private static string cachedValue7;
+        private static string cachedTextSeven;
 
-        private static bool cachedValue7Loaded;
+        private static bool cachedTextSevenLoaded;
 
-        private static string cachedValue8;
+        private static string cachedTextEight;
 
-        private static bool cachedValue8Loaded;
+        private static bool cachedTextEightLoaded;
 
-        private static string cachedValue9;
+        private static string cachedIdentity;
 
-        private static bool cachedValue9Loaded;
+        private static bool cachedTextNineLoaded;
 
-        private static string cachedValue10;
+        private static string cachedTextTen;
 
-        private static bool cachedValue10Loaded;
+        private static bool cachedTextTenLoaded;
 
-        private static string cachedValue11;
+        private static string cachedTextEleven;
 
-        private static bool cachedValue11Loaded;
+        private static bool cachedTextElevenLoaded;
 
-        private static string cachedValue12;
+        private static string cachedTextTwelve;
 
-        private static bool cachedValue12Loaded;
+        private static bool cachedTextTwelveLoaded;
 
-        private static string cachedValue13;
+        private static string cachedTextThirteen;
 
-        private static bool cachedValue13Loaded;
+        private static bool cachedTextThirteenLoaded;
 
-        private static string cachedValue14;
+        private static string cachedTextFourteen;
 
-        private static bool cachedValue14Loaded;
+        private static bool cachedTextFourteenLoaded;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void LoadKeyMaterial()

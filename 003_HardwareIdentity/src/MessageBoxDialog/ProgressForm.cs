@@ -18,7 +18,7 @@ namespace MessageBoxDialog
         public ProgressForm()
         {
             Bootstrapper.DoNothing();
-            CKq1E2h9W3fFsAAiKKU(this);
+            ApplyFormDefaults(this);
             // progressBar1 stays null until this call creates it.
             InitializeComponent();
         }

@@ -1,0 +1,6 @@
+/// <summary>
+/// The logger category of CrossProcessCounter.
+/// </summary>
+internal sealed class CounterCategory
+{
+}

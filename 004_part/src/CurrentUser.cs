@@ -1,0 +1,12 @@
+internal sealed class CurrentUser
+{
+    public CurrentUser(string subject, string name)
+    {
+        Subject = subject;
+        Name = name;
+    }
+
+    public string Subject { get; }
+
+    public string Name { get; }
+}

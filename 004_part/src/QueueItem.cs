@@ -1,0 +1,6 @@
+/// <summary>
+/// One item of ResultQueue.
+/// </summary>
+internal sealed class QueueItem
+{
+}
