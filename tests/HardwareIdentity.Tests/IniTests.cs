@@ -72,6 +72,18 @@ public class IniReadTests
     }
 
     [Fact]
+    public void ReadLineStopsAtKeysAndAtTheNextSection()
+    {
+        var reader = new IniFile.IniReader(new StringReader("; c\n[s]\n; inside\nk=v\n[t]\n"));
+        Assert.True(reader.TryReadEntry());
+        Assert.Equal("s", reader.Name);
+        Assert.True(reader.TryReadLine());
+        Assert.Equal("k", reader.Name);
+        Assert.False(reader.TryReadLine());
+        Assert.Equal(IniFile.EntryKind.Section, reader.CurrentKind);
+    }
+
+    [Fact]
     public void ReaderKeepsLineAndColumnAndStopsAtTheEnd()
     {
         var reader = new IniFile.IniReader(new StringReader("[s]\n  k=v\n"));
