@@ -39,17 +39,17 @@ namespace Diagnostic.Bundle
                     if (request.IncludeEnvironment)
                         WriteText(zip, Section(zip, "environment", progress) + "environment.txt", EnvironmentText(request.BuildId, programs));
                     if (request.IncludeLogs)
-                        AddFiles(zip, Section(zip, "logs", progress), DiagnosticPaths.LogsDirectory, AllFiles(DiagnosticPaths.LogsDirectory), result);
+                        AddFolder(zip, Section(zip, "logs", progress), DiagnosticPaths.LogsDirectory, result);
                     if (request.IncludeTraces)
-                        AddFiles(zip, Section(zip, "traces", progress), DiagnosticPaths.TracesDirectory, AllFiles(DiagnosticPaths.TracesDirectory), result);
+                        AddFolder(zip, Section(zip, "traces", progress), DiagnosticPaths.TracesDirectory, result);
                     if (request.IncludeCounters)
                         WriteText(zip, Section(zip, "counters", progress) + "counter.txt", new CrossProcessCounter(NullLogger<CounterCategory>.Instance).SafeLoad().ToString(CultureInfo.InvariantCulture));
                     if (request.IncludePerfetto)
-                        AddFiles(zip, Section(zip, "perfetto", progress), DiagnosticPaths.PerfettoDirectory, AllFiles(DiagnosticPaths.PerfettoDirectory), result);
+                        AddFolder(zip, Section(zip, "perfetto", progress), DiagnosticPaths.PerfettoDirectory, result);
                     if (request.IncludeMiniDumps)
-                        AddFiles(zip, Section(zip, "minidumps", progress), DiagnosticPaths.DumpsDirectory, AllFiles(DiagnosticPaths.DumpsDirectory), result);
+                        AddFolder(zip, Section(zip, "minidumps", progress), DiagnosticPaths.DumpsDirectory, result);
                     if (request.IncludeLegacyExtras)
-                        AddFiles(zip, Section(zip, "settings", progress), DiagnosticPaths.SettingsDirectory, AllFiles(DiagnosticPaths.SettingsDirectory), result);
+                        AddFolder(zip, Section(zip, "settings", progress), DiagnosticPaths.SettingsDirectory, result);
                     if (request.IncludeRecentRecordings)
                         AddFiles(zip, Section(zip, "recordings", progress), request.RecordingsDirectory, NewestFiles(request.RecordingsDirectory), result);
                     if (request.IncludeStackTraces)
@@ -98,9 +98,10 @@ namespace Diagnostic.Bundle
             return text.ToString();
         }
 
-        private static IEnumerable<string> AllFiles(string folder)
+        private static void AddFolder(ZipArchive zip, string section, string folder, BundleResult result)
         {
-            return Directory.Exists(folder) ? Directory.GetFiles(folder, "*", SearchOption.AllDirectories) : new string[0];
+            if (Directory.Exists(folder))
+                AddFiles(zip, section, folder, Directory.GetFiles(folder, "*", SearchOption.AllDirectories), result);
         }
 
         private static IEnumerable<string> NewestFiles(string folder)
