@@ -92,10 +92,11 @@ internal sealed class CrossProcessCounter
     private void Inner(int count)
     {
         using var mutex = new Mutex(false, _mutexName);
+        bool locked = false;
         try
         {
-            // The wait result is ignored, so after one second the write runs without the lock.
-            mutex.WaitOne(millisecondsTimeout: 1_000);
+            // After one second the write runs without the lock, which is then not released.
+            locked = mutex.WaitOne(millisecondsTimeout: 1_000);
 
             // The map is fixed at four bytes, exactly one Int32 at offset zero.
             using (var mmf = MemoryMappedFile.CreateFromFile(_filePath, FileMode.OpenOrCreate, "count", 4, MemoryMappedFileAccess.ReadWrite))
@@ -109,16 +110,18 @@ internal sealed class CrossProcessCounter
         }
         finally
         {
-            mutex.ReleaseMutex();
+            if (locked)
+                mutex.ReleaseMutex();
         }
     }
 
     private int GetInner()
     {
         using var mutex = new Mutex(false, _mutexName);
+        bool locked = false;
         try
         {
-            mutex.WaitOne(millisecondsTimeout: 1_000);
+            locked = mutex.WaitOne(millisecondsTimeout: 1_000);
 
             using var mmf = MemoryMappedFile.CreateFromFile(_filePath, FileMode.OpenOrCreate, "count", 4, MemoryMappedFileAccess.ReadWrite);
             using var accessor = mmf.CreateViewAccessor(0, 4, MemoryMappedFileAccess.Read);
@@ -127,7 +130,8 @@ internal sealed class CrossProcessCounter
         }
         finally
         {
-            mutex.ReleaseMutex();
+            if (locked)
+                mutex.ReleaseMutex();
         }
     }
 }

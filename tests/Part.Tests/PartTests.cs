@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Security.Claims;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
@@ -82,6 +83,19 @@ public class CrossProcessCounterTests
         File.SetLastWriteTimeUtc(DataFile(), DateTime.UtcNow.AddDays(-1));
         Assert.Equal(41, counter.SafeLoad());
         Assert.Equal(0, new CrossProcessCounter(NullLogger<CounterCategory>.Instance).SafeLoad());
+
+        // While another holder keeps the mutex past the one-second wait, the count is still saved and read.
+        var mutex = new Mutex(false, DataFile().Replace(Path.DirectorySeparatorChar.ToString(), string.Empty));
+        var held = new ManualResetEventSlim();
+        var done = new ManualResetEventSlim();
+        var holder = new Thread(() => { mutex.WaitOne(); held.Set(); done.Wait(); mutex.ReleaseMutex(); });
+        holder.Start();
+        held.Wait();
+        counter.SafeSave(7);
+        Assert.Equal(7, counter.SafeLoad());
+        done.Set();
+        holder.Join();
+        mutex.Dispose();
 
         // A file that can't be mapped reads as int.MaxValue, so a limit counts as reached.
         string path = DataFile();
