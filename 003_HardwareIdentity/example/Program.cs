@@ -36,7 +36,8 @@ internal static class Program
 
         Try("AES, built-in key", () => BitConverter.ToString(new IniFile().EncryptBytes(Encoding.ASCII.GetBytes("example"), false)));
         byte[] key = new byte[32], iv = new byte[16];
-        Try("AES, caller's key and IV", () => Convert.ToBase64String(new IniFile().DecryptBytesWithKey(Encoding.ASCII.GetBytes("example"), iv, key)));
+        byte[] encrypted = Aes.Create().CreateEncryptor(key, iv).TransformFinalBlock(Encoding.ASCII.GetBytes("example"), 0, 7);
+        Try("AES, caller's key and IV", () => Encoding.ASCII.GetString(new IniFile().DecryptBytesWithKey(encrypted, iv, key)));
 
         Try("BytesToHex", () => IniFile.BytesToHex(new byte[] { 1, 255 }));
         Try("EncodeDate", () => IniFile.EncodeDate(new DateTime(2026, 12, 14)));

@@ -12,89 +12,77 @@ namespace HardwareIdentity
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public byte[] EncryptStream(MemoryStream input, byte[] key, bool useSalt)
         {
-            try {
-                string ivText = primaryIv;
-                switch(useSalt) {
-                    case true:
-                        ivText = secondaryIv;
-                        break;
-                    default:
-                        break;
-                }
-                byte[] iv = new byte[ivText.Length];
-                for(int i = 0; i < ivText.Length; i++)
-                    iv[i] = (byte)ivText[i];
-                SymmetricAlgorithm algorithm = null;
-                algorithm = StringTable.LicenseValidator.CreateAesProvider();
-                algorithm.Mode = CipherMode.CBC;
-                byte[] keyBytes = key;
-                byte[] data;
-                byte[] result;
-                using(MemoryStream output = new MemoryStream()) {
-                    ICryptoTransform transform = algorithm.CreateDecryptor(keyBytes, iv);
-                    using(CryptoStream crypto = new CryptoStream(output, transform, CryptoStreamMode.Write)) {
-                        data = input.ToArray();
+            string ivText = primaryIv;
+            switch(useSalt) {
+                case true:
+                    ivText = secondaryIv;
+                    break;
+                default:
+                    break;
+            }
+            byte[] iv = new byte[ivText.Length];
+            for(int i = 0; i < ivText.Length; i++)
+                iv[i] = (byte)ivText[i];
+            SymmetricAlgorithm algorithm = null;
+            algorithm = StringTable.LicenseValidator.CreateAesProvider();
+            algorithm.Mode = CipherMode.CBC;
+            byte[] keyBytes = key;
+            byte[] data;
+            byte[] result;
+            using(MemoryStream output = new MemoryStream()) {
+                ICryptoTransform transform = algorithm.CreateDecryptor(keyBytes, iv);
+                using(CryptoStream crypto = new CryptoStream(output, transform, CryptoStreamMode.Write)) {
+                    data = input.ToArray();
 crypto.Write(data, 0, data.Length);
 crypto.FlushFinalBlock();
 result = output.ToArray();
-                    }
                 }
-                return result;
-            } catch(Exception) {
-                return new byte[]{0 };
             }
+            return result;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public byte[] DecryptBytes(byte[] input, byte[] key)
         {
-            try {
-                string ivText = primaryIv;
-                byte[] iv = new byte[ivText.Length];
-                for(int i = 0; i < ivText.Length; i++)
-                    iv[i] = (byte)ivText[i];
-                SymmetricAlgorithm algorithm = null;
-                algorithm = (SymmetricAlgorithm)ResolveDefault();
-                algorithm.Mode = CipherMode.CBC;
-                ICryptoTransform transform = algorithm.CreateEncryptor(key, iv);
-                byte[] data = input;
-                byte[] result;
-                using(MemoryStream output = new MemoryStream()) {
-                    using(CryptoStream crypto = new CryptoStream(output, transform, CryptoStreamMode.Write)) {
+            string ivText = primaryIv;
+            byte[] iv = new byte[ivText.Length];
+            for(int i = 0; i < ivText.Length; i++)
+                iv[i] = (byte)ivText[i];
+            SymmetricAlgorithm algorithm = null;
+            algorithm = (SymmetricAlgorithm)ResolveDefault();
+            algorithm.Mode = CipherMode.CBC;
+            ICryptoTransform transform = algorithm.CreateDecryptor(key, iv);
+            byte[] data = input;
+            byte[] result;
+            using(MemoryStream output = new MemoryStream()) {
+                using(CryptoStream crypto = new CryptoStream(output, transform, CryptoStreamMode.Write)) {
 crypto.Write(data, 0, data.Length);
 crypto.FlushFinalBlock();
 result = output.ToArray();
-                    }
                 }
-                return result;
-            } catch(Exception) {
-                return new byte[]{0 };
             }
+            return result;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public byte[] DecryptStream(System.IO.MemoryStream input, byte[] key)
         {
-            try {
-                string ivText = primaryIv;
-                byte[] iv = new byte[ivText.Length];
-                for(int i = 0; i < ivText.Length; i++)
-                    iv[i] = (byte)ivText[i];
-                SymmetricAlgorithm algorithm = null;
-                algorithm = (SymmetricAlgorithm)ResolveDefault();
-                algorithm.Mode = CipherMode.CBC;
-                ICryptoTransform transform = algorithm.CreateDecryptor(key, iv);
-                byte[] data = input.ToArray();
-                byte[] result;
-                using(MemoryStream output = new MemoryStream()) {
-                    using(CryptoStream crypto = new CryptoStream(output, transform, CryptoStreamMode.Write)) {
+            string ivText = primaryIv;
+            byte[] iv = new byte[ivText.Length];
+            for(int i = 0; i < ivText.Length; i++)
+                iv[i] = (byte)ivText[i];
+            SymmetricAlgorithm algorithm = null;
+            algorithm = (SymmetricAlgorithm)ResolveDefault();
+            algorithm.Mode = CipherMode.CBC;
+            ICryptoTransform transform = algorithm.CreateDecryptor(key, iv);
+            byte[] data = input.ToArray();
+            byte[] result;
+            using(MemoryStream output = new MemoryStream()) {
+                using(CryptoStream crypto = new CryptoStream(output, transform, CryptoStreamMode.Write)) {
 crypto.Write(data, 0, data.Length);
 crypto.FlushFinalBlock();
 result = output.ToArray();
-                    }
                 }
-                return result;
-            } catch(Exception) {
-                return new byte[]{0 };
             }
+            return result;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public MemoryStream EncryptToStream(MemoryStream input, bool useFallback)

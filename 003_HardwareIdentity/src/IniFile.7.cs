@@ -20,11 +20,9 @@ namespace HardwareIdentity
 
             internal void LoadKey(string path )
             {
-                try
-                {
                     // A file of exactly 32 bytes is taken as a raw key; any other length is read
-                    // as text "base64key|xml". Any failure, including a missing '|' or bad base64,
-                    // is swallowed and leaves whatever fields were already set.
+                    // as text "base64key|xml". Any failure, including a missing file, a missing '|'
+                    // or bad base64, reaches the caller.
                     Stream stream = new FileStream( path ,
                     FileMode . Open , FileAccess . Read , FileShare . Read ) ; BinaryReader reader =
                     new BinaryReader( stream ) ; bool loaded = false ; if( reader . BaseStream . Length == 32 ) {
@@ -34,25 +32,20 @@ namespace HardwareIdentity
                     // The binary reader is closed before the text reader reopens the same path.
                     reader . Close( ) ; stream . Close( ) ; if( ! loaded ) { usesBinaryFormat = false ; using( StreamReader
                     textReader = new StreamReader( path ) ) { string line = textReader . ReadLine( ) ; string separator = "|" ;
-                    // Only the first line is read; parts[1] throws when the line has no '|', and
-                    // that exception is caught below.
+                    // Only the first line is read; parts[1] throws when the line has no '|'.
                     string [ ] parts = line . Split( separator . ToCharArray( ) ) ; keyBytes = Convert .
                     FromBase64String( parts [ 0 ] ) ; keyXml = parts [ 1 ] ; rsa = new IIntegrityVerifier ( ) ; rsa .
                     FromXmlString( keyXml ) ; if( keyXml . Length !=
-                    rsa . ToXmlString( false ) . Length ) { keyXml = rsa . ToXmlString( true ) ; } } } } catch {
-                    }
-                }
+                    rsa . ToXmlString( false ) . Length ) { keyXml = rsa . ToXmlString( true ) ; } } } }
 
                 /// <summary>
                 /// Accepts three shapes after trimming: 32 characters, each cast straight to one
                 /// byte; 96 characters, read as 32 groups of three; or "base64key|xml". An empty
-                /// string makes a fresh random 32-byte key.
+                /// string makes a fresh random 32-byte key; any other text throws.
                 /// </summary>
                 internal void ImportKey(string key )
                 {
-                    try
-                    {
-                        key = key . Trim( ) ; try { if( key != string . Empty ) { if( key . Length ==
+                        key = key . Trim( ) ; if( key != string . Empty ) { if( key . Length ==
                         32 ) { keyBytes = new byte [ 32 ] ;
                         // The cast keeps only the low 8 bits of each char, so characters above 255
                         // lose their high byte. usesBinaryFormat is not changed on this path.
@@ -70,30 +63,18 @@ namespace HardwareIdentity
                         // When the stored XML differs in length from the public-only export it is
                         // taken to hold private parts, so the full private export replaces it.
                         if( keyXml . Length != rsa . ToXmlString( false ) . Length ) {
-                        // On any failure a random key replaces the bytes and the verifier is
-                        // reloaded from the current keyXml; if that reload throws, the outer catch
-                        // leaves the state as it is.
                         keyXml = rsa . ToXmlString( true ) ; } } } } else { RNGCryptoServiceProvider
                         generator = new RNGCryptoServiceProvider ( ) ; keyBytes = new byte [ 32 ] ; generator . GetBytes(
-                        keyBytes ) ; rsa = new IIntegrityVerifier ( ) ; usesBinaryFormat = false ; } } catch { RNGCryptoServiceProvider
-                        generator = new RNGCryptoServiceProvider ( ) ; keyBytes = new byte [ 32 ] ; generator . GetBytes
-                        ( keyBytes ) ; rsa = new IIntegrityVerifier ( ) ; rsa . FromXmlString
-                        ( keyXml ) ; usesBinaryFormat = false ; } } catch { } }
+                        keyBytes ) ; rsa = new IIntegrityVerifier ( ) ; usesBinaryFormat = false ; } }
                         /// <summary>
                         /// Writes "base64key|keyXml" in the same one-line layout that LoadKey
-                        /// reads; errors are ignored.
+                        /// reads; errors reach the caller.
                         /// </summary>
                         internal void SaveKey(string path)
                         {
-                            try
-                            {
                                 StreamWriter writer = new StreamWriter ( path ) ; try { writer . Write( Convert . ToBase64String
                                 ( keyBytes ) + "|" + keyXml ) ; } finally { if( writer != null )
                                 {( ( IDisposable ) writer ) . Dispose( ) ; } }
-                            }
-                            catch
-                            {
-                            }
                         }
                         public override string ToString ( )
                         {

@@ -46,8 +46,11 @@ namespace HardwareIdentity {
             public void ExportToFile(string fileName) {
                 // Render closes its writer before sw.Close runs.
                 StreamWriter sw = new StreamWriter(fileName);
-                Render(sw);
-                sw.Close();
+                try {
+                    Render(sw);
+                } finally {
+                    sw.Close();
+                }
             }
 
             /// <summary>
@@ -72,7 +75,8 @@ namespace HardwareIdentity {
                             break;
                         case EntryKind.KeyValue:
                             // A key is attached to the most recent section header, so keys are
-                            // expected only after one; until then section is null.
+                            // expected only after one; a key before any header is malformed text.
+                            if(section == null) throw new IniParseException("The key is not in a section.");
                             section.AddEntry(reader.Name, reader.Value, reader.Comment);
                             break;
                         case EntryKind.Comment:
@@ -124,13 +128,13 @@ namespace HardwareIdentity {
             [MethodImpl(MethodImplOptions.NoInlining)]
             public int Line() {
                 // Without a reader there is no position, so 0 is returned.
-                if(reader != null) return GetColumnOf(reader);
+                if(reader != null) return GetLineOf(reader);
                 return 0;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public int Column() {
-                if(reader != null) return GetLineOf(reader);
+                if(reader != null) return GetColumnOf(reader);
                 return 0;
             }
 

@@ -308,7 +308,7 @@ namespace HardwareIdentity
 			public bool TryReadKeyValue()
 			{
 				bool result = false;
-				if (tokenType != ReadState.EndOfFile || tokenType != ReadState.Closed)
+				if (tokenType != ReadState.EndOfFile && tokenType != ReadState.Closed)
 				{
 					tokenType = ReadState.Interactive;
 					result = ReadNextEntry();

@@ -113,10 +113,16 @@ namespace HardwareIdentity
             MemoryStream buffer = new MemoryStream();
             buffer.Write(textBytes, 0, textBytes.Length);
             byte[] encrypted = EncryptStreamToBytes(buffer, true);
-            CreateDirectory(GetDirectoryName(path));
+            CreateDirectory(GetDirectoryName(Path.GetFullPath(path)));
             FileStream outFile = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
-            outFile.Write(encrypted, 0, encrypted.Length);
-            outFile.Close();
+            try
+            {
+                outFile.Write(encrypted, 0, encrypted.Length);
+            }
+            finally
+            {
+                outFile.Close();
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -201,7 +207,7 @@ namespace HardwareIdentity
                 byte[] keyBytes = key;
                 SymmetricAlgorithm algorithm = (SymmetricAlgorithm)ResolveDefault();
                 SetCipherMode(algorithm, CipherMode.CBC);
-                ICryptoTransform transform = (ICryptoTransform)CreateEncryptor2(algorithm, keyBytes, ivBytes);
+                ICryptoTransform transform = (ICryptoTransform)CreateDecryptor2(algorithm, keyBytes, ivBytes);
                 MemoryStream output = new MemoryStream();
                 CryptoStream cryptoStream = new CryptoStream(output, transform, CryptoStreamMode.Write);
                 byte[] input = data;
@@ -332,42 +338,35 @@ namespace HardwareIdentity
         [MethodImpl(MethodImplOptions.NoInlining)]
         public byte[] DecryptStreamToBytes(MemoryStream data, bool useSecondaryKey)
         {
-            try
+            string key = primaryKey;
+            string iv = primaryIv;
+            if (useSecondaryKey)
             {
-                string key = primaryKey;
-                string iv = primaryIv;
-                if (useSecondaryKey)
-                {
-                    key = secondaryKey;
-                    iv = secondaryIv;
-                }
-                byte[] keyBytes = new byte[GetStringLength(key)];
-                for (int i = 0; i < GetStringLength(key); i++)
-                {
-                    keyBytes[i] = ConvertCharToByte(key[i]);
-                }
-                byte[] ivBytes = new byte[GetStringLength(iv)];
-                for (int i = 0; i < iv.Length; i++)
-                {
-                    ivBytes[i] = Convert.ToByte(GetCharAt(iv, i));
-                }
-                SymmetricAlgorithm algorithm = (SymmetricAlgorithm)ResolveDefault();
-                SetCipherMode(algorithm, CipherMode.CBC);
-                ICryptoTransform transform = (ICryptoTransform)CreateDecryptor2(algorithm, keyBytes, ivBytes);
-                MemoryStream output = new MemoryStream();
-                CryptoStream cryptoStream = new CryptoStream(output, transform, CryptoStreamMode.Write);
-                byte[] encrypted = (byte[])ToByteArray(data);
-                cryptoStream.Write(encrypted, 0, encrypted.Length);
-                FlushCryptoStream(cryptoStream);
-                byte[] result = (byte[])ToByteArray(output);
-                CloseStream(output);
-                cryptoStream.Close();
-                return result;
+                key = secondaryKey;
+                iv = secondaryIv;
             }
-            catch
+            byte[] keyBytes = new byte[GetStringLength(key)];
+            for (int i = 0; i < GetStringLength(key); i++)
             {
-                return new byte[1];
+                keyBytes[i] = ConvertCharToByte(key[i]);
             }
+            byte[] ivBytes = new byte[GetStringLength(iv)];
+            for (int i = 0; i < iv.Length; i++)
+            {
+                ivBytes[i] = Convert.ToByte(GetCharAt(iv, i));
+            }
+            SymmetricAlgorithm algorithm = (SymmetricAlgorithm)ResolveDefault();
+            SetCipherMode(algorithm, CipherMode.CBC);
+            ICryptoTransform transform = (ICryptoTransform)CreateDecryptor2(algorithm, keyBytes, ivBytes);
+            MemoryStream output = new MemoryStream();
+            CryptoStream cryptoStream = new CryptoStream(output, transform, CryptoStreamMode.Write);
+            byte[] encrypted = (byte[])ToByteArray(data);
+            cryptoStream.Write(encrypted, 0, encrypted.Length);
+            FlushCryptoStream(cryptoStream);
+            byte[] result = (byte[])ToByteArray(output);
+            CloseStream(output);
+            cryptoStream.Close();
+            return result;
         }
     }
 }

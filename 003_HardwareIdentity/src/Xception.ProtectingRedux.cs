@@ -72,8 +72,14 @@ namespace HardwareIdentity
 			byte[] array = (byte[])FormatResult(document);
 			// FileMode.Create replaces any existing file at this path.
 			FileStream fileStream = new FileStream(e, FileMode.Create, FileAccess.ReadWrite);
-			WriteStream(fileStream, array, 0, array.Length);
-			CloseStream(fileStream);
+			try
+			{
+				WriteStream(fileStream, array, 0, array.Length);
+			}
+			finally
+			{
+				CloseStream(fileStream);
+			}
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

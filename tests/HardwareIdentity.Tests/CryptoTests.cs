@@ -62,40 +62,48 @@ public class AesTests
     private static readonly byte[] Iv = Enumerable.Range(0, 16).Select(i => (byte)(i * 3)).ToArray();
 
     [Fact]
-    public void CallersKeyAndIvEncryptForReal()
+    public void CallersKeyAndIvDecryptForReal()
     {
         byte[] data = Encoding.ASCII.GetBytes("hardware identity");
-        byte[] encrypted = new IniFile().DecryptBytesWithKey(data, Iv, Key);
         using (Aes aes = Aes.Create())
         {
-            Assert.Equal(data, aes.CreateDecryptor(Key, Iv).TransformFinalBlock(encrypted, 0, encrypted.Length));
+            byte[] encrypted = aes.CreateEncryptor(Key, Iv).TransformFinalBlock(data, 0, data.Length);
+            Assert.Equal(data, new IniFile().DecryptBytesWithKey(encrypted, Iv, Key));
         }
     }
 
     [Fact]
-    public void BuiltInKeysAreHiddenSoEveryCallFallsBack()
+    public void BuiltInKeysAreHiddenSoEncryptionFallsBackAndDecryptionThrows()
     {
         var codec = new IniFile();
         string path = Path.GetTempFileName();
         File.WriteAllText(path, "data");
         Assert.Equal(new byte[1], codec.EncryptFileBytes(path, false));
-        Assert.Equal(new byte[1], codec.DecryptFileToBytes(path, true));
+        Assert.ThrowsAny<CryptographicException>(() => codec.DecryptFileToBytes(path, true));
+        Assert.ThrowsAny<CryptographicException>(() => codec.DecryptFileToString(path));
         Assert.Equal(new byte[1], codec.EncryptBytes(new byte[] { 1 }, true));
         Assert.Null(codec.EncryptToStream(new MemoryStream(new byte[] { 1 }), false));
         codec.EncryptStringToFile("text", path);
         Assert.Equal(new byte[1], File.ReadAllBytes(path));
         File.Delete(path);
+
+        // A bare file name is written in the current folder.
+        string before = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(Path.GetTempPath());
+        codec.EncryptStringToFile("text", "bare.bin");
+        Directory.SetCurrentDirectory(before);
+        Assert.Equal(new byte[1], File.ReadAllBytes(Path.Combine(Path.GetTempPath(), "bare.bin")));
     }
 
     [Fact]
-    public void CallersKeyWithTheHiddenIvFallsBack()
+    public void CallersKeyWithTheHiddenIvFallsBackOrThrows()
     {
         var codec = new IniFile();
         Assert.Equal("AA==", IniFile.EncryptString("text", Key));
         Assert.Equal("AA==", IniFile.DecryptString("text", Key));
-        Assert.Equal("\0", IniFile.DecryptFromBase64(Convert.ToBase64String(new byte[16]), Key));
-        Assert.Equal(new byte[1], codec.DecryptBytes(new byte[16], Key));
-        Assert.Equal(new byte[1], codec.DecryptStream(new MemoryStream(new byte[16]), Key));
+        Assert.ThrowsAny<CryptographicException>(() => IniFile.DecryptFromBase64(Convert.ToBase64String(new byte[16]), Key));
+        Assert.ThrowsAny<CryptographicException>(() => codec.DecryptBytes(new byte[16], Key));
+        Assert.ThrowsAny<CryptographicException>(() => codec.DecryptStream(new MemoryStream(new byte[16]), Key));
     }
 }
 
@@ -109,12 +117,12 @@ public class TextCodecTests
     }
 
     [Fact]
-    public void CodecsThatPassTheBuiltInKeyFallBack()
+    public void CodecsThatPassTheBuiltInKeyFallBackOrThrow()
     {
         Assert.Equal("0", IniFile.EncodeDate(new DateTime(2026, 12, 14)));
         Assert.Equal("0", IniFile.HexStringToBytes("ab"));
-        Assert.Equal("\0", IniFile.DecodeString("072101"));
-        Assert.Throws<IndexOutOfRangeException>(() => IniFile.DecodeDate("020026012014"));
+        Assert.ThrowsAny<CryptographicException>(() => IniFile.DecodeString("072101"));
+        Assert.ThrowsAny<CryptographicException>(() => IniFile.DecodeDate("020026012014"));
     }
 
     [Fact]
@@ -208,6 +216,7 @@ public class RsaKeyTests
         encoder.ImportKey("");
         Assert.Equal(32, encoder.KeyBytes().Length);
         Assert.False(encoder.UsesBinaryFormat());
+        Assert.Throws<FormatException>(() => encoder.ImportKey("not a key"));
 
         string xml = new RSACryptoServiceProvider(1024).ToXmlString(true);
         encoder.ImportKey(Convert.ToBase64String(new byte[] { 7 }) + "|" + xml);

@@ -66,6 +66,7 @@ public class IniReadTests
     [InlineData("[open\n")]
     [InlineData("[s]\nno separator\n")]
     [InlineData("[s]\n=value\n")]
+    [InlineData("k=v\n[s]\n")]
     public void MalformedLineThrows(string text)
     {
         Assert.Throws<IniFile.IniParseException>(() => Read(text));
