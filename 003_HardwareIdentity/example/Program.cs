@@ -47,7 +47,7 @@ internal static class Program
         Try("Check digits", () => IniFile.BuildCheckDigitText(false, false, false, false));
         Try("Licence key check", () => IniFile.ColorCodec.IsValidKey("AAAA-BBBB-CCCC-DDDD", true, true, true, true).ToString());
 
-        var encoder = new IniFile.ByteEncoder(new IIntegrityVerifier());
+        var encoder = new IniFile.ByteEncoder(new RSACryptoServiceProvider());
         encoder.ImportKey("");
         Console.WriteLine("RSA key material: " + encoder.ExportKeyString().Substring(0, 60) + "...");
 

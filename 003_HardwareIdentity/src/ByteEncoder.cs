@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
 using Licensing.Verification;
 
 namespace HardwareIdentity
@@ -41,7 +42,7 @@ internal static int ReadStream(object stream, object buffer, int offset, int cou
 }
 internal static bool VerifyIntegrity(object verifier, object data, object signature)
 {
-	return ((IIntegrityVerifier)verifier).VerifySignature((byte[])data, (byte[])signature);
+	return ((RSACryptoServiceProvider)verifier).VerifyData((byte[])data, CryptoConfig.MapNameToOID("SHA256"), (byte[])signature);
 }
 #endregion
 }

@@ -10,7 +10,7 @@ namespace HardwareIdentity
     {
         internal sealed partial class ByteEncoder
         {
-            private IIntegrityVerifier rsa ;
+            private RSACryptoServiceProvider rsa ;
 
             private byte[] keyBytes ;
 
@@ -34,7 +34,7 @@ namespace HardwareIdentity
                     textReader = new StreamReader( path ) ) { string line = textReader . ReadLine( ) ; string separator = "|" ;
                     // Only the first line is read; parts[1] throws when the line has no '|'.
                     string [ ] parts = line . Split( separator . ToCharArray( ) ) ; keyBytes = Convert .
-                    FromBase64String( parts [ 0 ] ) ; keyXml = parts [ 1 ] ; rsa = new IIntegrityVerifier ( ) ; rsa .
+                    FromBase64String( parts [ 0 ] ) ; keyXml = parts [ 1 ] ; rsa = new RSACryptoServiceProvider ( ) ; rsa .
                     FromXmlString( keyXml ) ; if( keyXml . Length !=
                     rsa . ToXmlString( false ) . Length ) { keyXml = rsa . ToXmlString( true ) ; } } } }
 
@@ -59,13 +59,13 @@ namespace HardwareIdentity
                         usesBinaryFormat = false ; string text = key ; string separator = "|" ;
                         string [ ] parts = text . Split( separator . ToCharArray( ) ) ; keyBytes = Convert .
                         FromBase64String( parts [ 0 ] ) ; keyXml = parts [ 1 ] ;
-                        rsa = new IIntegrityVerifier ( ) ; rsa . FromXmlString( keyXml ) ;
+                        rsa = new RSACryptoServiceProvider ( ) ; rsa . FromXmlString( keyXml ) ;
                         // When the stored XML differs in length from the public-only export it is
                         // taken to hold private parts, so the full private export replaces it.
                         if( keyXml . Length != rsa . ToXmlString( false ) . Length ) {
                         keyXml = rsa . ToXmlString( true ) ; } } } } else { RNGCryptoServiceProvider
                         generator = new RNGCryptoServiceProvider ( ) ; keyBytes = new byte [ 32 ] ; generator . GetBytes(
-                        keyBytes ) ; rsa = new IIntegrityVerifier ( ) ; usesBinaryFormat = false ; } }
+                        keyBytes ) ; rsa = new RSACryptoServiceProvider ( ) ; usesBinaryFormat = false ; } }
                         /// <summary>
                         /// Writes "base64key|keyXml" in the same one-line layout that LoadKey
                         /// reads; errors reach the caller.
@@ -141,7 +141,7 @@ namespace HardwareIdentity
                         /// A null verifier is caught inside the constructor, so the object still
                         /// exists with an empty key and no verifier.
                         /// </summary>
-                        public ByteEncoder(IIntegrityVerifier verifier)
+                        public ByteEncoder(RSACryptoServiceProvider verifier)
                         {
                             keyBytes = new byte [ 0 ] ; keyXml = "" ;
                             try { if( verifier == null ) { throw new ArgumentNullException ( "declaration" ) ; } SetRsa( verifier ) ;
@@ -150,13 +150,13 @@ namespace HardwareIdentity
                             /// <summary>
                             /// Creates a verifier on first use when none is set.
                             /// </summary>
-                            public IIntegrityVerifier Rsa ( )
+                            public RSACryptoServiceProvider Rsa ( )
                             {
-                                try { if( rsa == null ) { rsa = new IIntegrityVerifier ( ) ; } } catch { } return
+                                try { if( rsa == null ) { rsa = new RSACryptoServiceProvider ( ) ; } } catch { } return
                                 rsa ;
                             }
 
-                            public void SetRsa ( IIntegrityVerifier value)
+                            public void SetRsa ( RSACryptoServiceProvider value)
                             {
                                 rsa = value;
                             }
@@ -164,7 +164,7 @@ namespace HardwareIdentity
                             /// <summary>
                             /// Any exception during verification counts as a failed check.
                             /// </summary>
-                            internal static bool VerifyHash(IIntegrityVerifier verifier , byte [ ] data, byte [ ] signature)
+                            internal static bool VerifyHash(RSACryptoServiceProvider verifier , byte [ ] data, byte [ ] signature)
                             {
                                 try
                                 {

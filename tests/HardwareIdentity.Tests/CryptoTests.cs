@@ -194,7 +194,7 @@ public class RsaKeyTests
         var rsa = new RSACryptoServiceProvider(1024);
         byte[] data = Encoding.ASCII.GetBytes("licence");
         byte[] signature = rsa.SignData(data, CryptoConfig.MapNameToOID("SHA256"));
-        var encoder = new IniFile.ByteEncoder(new IIntegrityVerifier());
+        var encoder = new IniFile.ByteEncoder(new RSACryptoServiceProvider());
         encoder.ImportKey(Convert.ToBase64String(new byte[32]) + "|" + rsa.ToXmlString(false));
 
         Assert.True(IniFile.ByteEncoder.VerifyHash(encoder.Rsa(), data, signature));
@@ -207,7 +207,7 @@ public class RsaKeyTests
     [Fact]
     public void KeyShapesAndTheSavedFileRoundTrip()
     {
-        var encoder = new IniFile.ByteEncoder(new IIntegrityVerifier());
+        var encoder = new IniFile.ByteEncoder(new RSACryptoServiceProvider());
         encoder.ImportKey(string.Concat(Enumerable.Range(0, 32).Select(i => i.ToString("000"))));
         Assert.Equal(Enumerable.Range(0, 32).Select(i => (byte)i), encoder.KeyBytes());
         Assert.True(encoder.UsesBinaryFormat());
@@ -222,7 +222,7 @@ public class RsaKeyTests
         encoder.ImportKey(Convert.ToBase64String(new byte[] { 7 }) + "|" + xml);
         string path = Path.GetTempFileName();
         encoder.SaveKey(path);
-        var loaded = new IniFile.ByteEncoder(new IIntegrityVerifier());
+        var loaded = new IniFile.ByteEncoder(new RSACryptoServiceProvider());
         loaded.LoadKey(path);
         Assert.Equal(encoder.ToString(), loaded.ToString());
         Assert.Equal(new byte[] { 7 }, loaded.KeyBytes());
