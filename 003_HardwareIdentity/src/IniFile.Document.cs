@@ -1,150 +1,55 @@
 using System.Collections;
 using System.IO;
-using System.Text;
 
 namespace HardwareIdentity
 {
-    internal sealed partial class IniFile
-    {
-        internal enum EntryKind
-        {
-            Empty,
-            Section,
-            KeyValue,
-            Comment
-        }
+internal sealed partial class IniFile
+{
+internal sealed partial class Document
+{
+#region Variables
+private CollectionAdder buffer = null;
+private ArrayList lines = null;
+#endregion
 
-        internal enum ReadState
-        {
-            Initial,
-            Interactive,
-            EndOfFile,
-            Closed
-        }
+#region Constructors
+public Document(TextReader reader) : this(reader, ReaderOptions.None)
+{
+}
+/// <summary>
+/// Both collections are created before parsing starts, so ParseLine can fill them.
+/// </summary>
+public Document(TextReader reader, ReaderOptions options)
+{
+	lines = new ArrayList();
+	buffer = new CollectionAdder();
+	ParseLine(CreateLineReader(reader, options));
+}
+public Document(IniReader reader)
+{
+	buffer = new CollectionAdder();
+	lines = new ArrayList();
+	ParseLine(reader);
+}
+/// <summary>
+/// Creates an empty document with no lines. Nothing is read or parsed.
+/// </summary>
+public Document()
+{
+	buffer = new CollectionAdder();
+	lines = new ArrayList();
+}
+#endregion
 
-        internal enum ReaderOptions
-        {
-            None,
-            ColonSeparated,
-            Trimmed
-        }
+#region Properties
+#endregion
 
-        internal enum WriterState
-        {
-            Start,
-            BeforeFirstSection,
-            Section,
-            Closed
-        }
-
-        /// <summary>
-        /// One section of a document: its name, its comment and its entries in the order added.
-        /// </summary>
-        internal sealed class ReportNode
-        {
-            private readonly ArrayList entries = new ArrayList();
-
-            private readonly string comment;
-
-            public ReportNode(string name) : this(name, null)
-            {
-            }
-
-            public ReportNode(string name, string comment)
-            {
-                Name = name;
-                this.comment = comment;
-            }
-
-            public string Name { get; }
-
-            public string GetComment()
-            {
-                return comment;
-            }
-
-            public int GetEntryCount()
-            {
-                return entries.Count;
-            }
-
-            public object GetEntry(int index)
-            {
-                return entries[index];
-            }
-
-            public void AddComment(string text)
-            {
-                entries.Add(new IniEntry("", "", EntryKind.Comment, text));
-            }
-
-            public void AddEntry(string name, string value, string text)
-            {
-                entries.Add(new IniEntry(name, value, EntryKind.KeyValue, text));
-            }
-        }
-
-        /// <summary>
-        /// The sections of a document, in the order they were added.
-        /// </summary>
-        internal sealed class CollectionAdder
-        {
-            private readonly ArrayList sections = new ArrayList();
-
-            public int Count { get { return sections.Count; } }
-
-            public void Add(ReportNode section)
-            {
-                sections.Add(section);
-            }
-
-            public object GetAt(int index)
-            {
-                return sections[index];
-            }
-
-            public ReportNode FindByName(string name)
-            {
-                foreach (ReportNode section in sections)
-                {
-                    if (section.Name == name)
-                    {
-                        return section;
-                    }
-                }
-                return null;
-            }
-
-            public void RemoveByName(string name)
-            {
-                sections.Remove(FindByName(name));
-            }
-        }
-
-        internal partial class IniWriter
-        {
-            private TextWriter innerWriter;
-            private Stream baseStream;
-            private StringBuilder lineBuffer;
-            private string newLine;
-            private char commentChar;
-            private char keyValueSeparator;
-            private bool quoteValues;
-            private WriterState state = WriterState.Start;
-            private bool disposed;
-        }
-
-        internal static class DisplaySettings
-        {
-            /// <summary>
-            /// The rendered document's bytes, as BuildHardwareReport makes them.
-            /// </summary>
-            public static byte[] SerializeSection(Document document)
-            {
-                MemoryStream stream = new MemoryStream();
-                document.Render(new StreamWriter(stream));
-                return stream.ToArray();
-            }
-        }
-    }
+#region Methods
+public IniFile.CollectionAdder GetBuffer()
+{
+	return buffer;
+}
+#endregion
+}
+}
 }
