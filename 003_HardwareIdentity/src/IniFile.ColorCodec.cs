@@ -31,9 +31,9 @@ namespace HardwareIdentity
 
             internal static string LoadDefaultText() => (string)ResolveObject(1656);
 
-            internal static string BuildKeyOne(bool e, bool o, bool @as, bool by)
+            internal static string BuildKeyOne(bool includeDiskSerial, bool includeTrimmedProperty, bool includeComposite, bool includeClassProperty)
             {
-                string key = (string)BuildOptionsText(e, o, @as, by);
+                string key = (string)BuildOptionsText(includeDiskSerial, includeTrimmedProperty, includeComposite, includeClassProperty);
                 byte[] keyBytes = (byte[])ConvertToBytes(key);
                 // State is cleared after the source bytes are taken and before hashing, so the
                 // hash is not computed over state left from an earlier call.
@@ -67,9 +67,9 @@ namespace HardwareIdentity
             /// Same layout as BuildKeyOne, but the source string comes from BuildOptions, so the
             /// same flags give a different code.
             /// </summary>
-            internal static string BuildKeyTwo(bool e, bool o, bool @as, bool by)
+            internal static string BuildKeyTwo(bool includeFirstProperty, bool includeIdentity, bool includeJoinedInfoParts, bool includeDiskSerial)
             {
-                string key = (string)BuildSummaryText(e, o, @as, by);
+                string key = (string)BuildSummaryText(includeFirstProperty, includeIdentity, includeJoinedInfoParts, includeDiskSerial);
                 byte[] keyBytes = (byte[])ConvertToBytes(key);
                 Crc32.FeedPolynomial();
                 byte[] hash = (byte[])Crc32.ComputeAsciiHash(key);
@@ -95,9 +95,9 @@ namespace HardwareIdentity
             /// <summary>
             /// Same layout again, with the source string from BuildDescriptor.
             /// </summary>
-            internal static string BuildKeyThree(bool e, bool o, bool @as, bool by)
+            internal static string BuildKeyThree(bool includeFirstProperty, bool includeIdentity, bool includeJoinedInfoParts, bool includeDeviceId)
             {
-                string key = (string)BuildDetailText(e, o, @as, by);
+                string key = (string)BuildDetailText(includeFirstProperty, includeIdentity, includeJoinedInfoParts, includeDeviceId);
                 byte[] keyBytes = (byte[])ConvertToBytes(key);
                 Crc32.FeedPolynomial();
                 byte[] hash = (byte[])Crc32.ComputeAsciiHash(key);
@@ -120,28 +120,28 @@ namespace HardwareIdentity
                 return string.Concat(parts);
             }
 
-            internal static string ComposeKeyFromFlags(bool e, bool o, bool @as, bool by) => (string)ComposeSecondaryKey(e, o, @as, by);
+            internal static string ComposeKeyFromFlags(bool includeFirstProperty, bool includeIdentity, bool includeJoinedInfoParts, bool includeDeviceIdentifier) => (string)ComposeSecondaryKey(includeFirstProperty, includeIdentity, includeJoinedInfoParts, includeDeviceIdentifier);
 
-            internal static string ComposeKeyViaHelper(bool e, bool o, bool @as, bool by) => IniFile.ComposeLookupKey(e, o, @as, by);
+            internal static string ComposeKeyViaHelper(bool includeFirstProperty, bool includeIdentity, bool includeJoinedInfoParts, bool includeSecondaryIdentifier) => IniFile.ComposeLookupKey(includeFirstProperty, includeIdentity, includeJoinedInfoParts, includeSecondaryIdentifier);
 
-            internal static string ComposeKeyDirect(bool e, bool o, bool @as, bool by) => (string)BuildCheckDigitText(e, o, @as, by);
+            internal static string ComposeKeyDirect(bool includeFirstProperty, bool includeIdentity, bool includeJoinedInfoParts, bool includeSerialNumber) => (string)BuildCheckDigitText(includeFirstProperty, includeIdentity, includeJoinedInfoParts, includeSerialNumber);
 
-            public static string ColorToHex(Color e)
+            public static string ColorToHex(Color color)
             {
-                byte o = e.R;
+                byte red = color.R;
                 // Each channel is formatted with resource string 1632, and HexToColor reads fixed
                 // 3-character fields. Both only round-trip if that format always gives exactly
                 // three characters per channel.
-                return (string)ConcatThreeStrings(o.ToString((string)ResolveObject(1632)), e.G.ToString((string)ResolveObject(1632)), e.B.ToString((string)ResolveObject(1632)));
+                return (string)ConcatThreeStrings(red.ToString((string)ResolveObject(1632)), color.G.ToString((string)ResolveObject(1632)), color.B.ToString((string)ResolveObject(1632)));
             }
 
             /// <summary>
             /// The input needs at least 9 characters, and each 3-character field must parse into
             /// the 0 to 255 byte range. Otherwise Substring or the byte conversion throws.
             /// </summary>
-            public static Color HexToColor(string e) => MakeColor(ParseByte(e.Substring(0, 3)), Convert.ToByte((string)SubstringOf(e, 3, 3)), Convert.ToByte(e.Substring(6, 3)));
+            public static Color HexToColor(string text) => MakeColor(ParseByte(text.Substring(0, 3)), Convert.ToByte((string)SubstringOf(text, 3, 3)), Convert.ToByte(text.Substring(6, 3)));
 
-            public static void DrawIcon2(Icon e, Graphics o) { DrawIcon3(o, e, 0, 0); }
+            public static void DrawIcon2(Icon icon, Graphics graphics) { DrawIcon3(graphics, icon, 0, 0); }
 
             /// <summary>
             /// Each flag turns on one check against one 4-character block of the normalized key.

@@ -175,23 +175,23 @@ namespace HardwareIdentity
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string GetMachineName()
+        private static string ReadDiskSerialNumber()
         {
-            // Runs once. If ResolveBqbValue throws, the resolved fallback string is cached and
+            // Runs once. If ResolveDriveSerialNumber throws, the resolved fallback string is cached and
             // returned on every later call.
             if (!cachedTextFourLoaded)
             {
                 cachedTextFourLoaded = true;
                 try
                 {
-                    cachedMachineName = (string)ResolveBqbValue();
+                    cachedDiskSerialNumber = (string)ResolveDriveSerialNumber();
                 }
                 catch
                 {
-                    cachedMachineName = (string)ResolveObject(1416);
+                    cachedDiskSerialNumber = (string)ResolveObject(1416);
                 }
             }
-            return cachedMachineName;
+            return cachedDiskSerialNumber;
         }
 
         /// <summary>

@@ -9,11 +9,11 @@ namespace HardwareIdentity
 	internal sealed partial class IniFile
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static byte[] ComputeSha256(string e)
+		public static byte[] ComputeSha256(string text)
 		{
 			// UTF-16 encoding gives a different hash than UTF-8 for the same text, so the stored
 			// values must use the same encoding.
-			byte[] o = (byte[])GetBytes2(GetUnicodeEncoding(), e);
+			byte[] bytes = (byte[])GetBytes2(GetUnicodeEncoding(), text);
 			HashAlgorithm hashAlgorithm = null;
 			try
 			{
@@ -25,16 +25,16 @@ namespace HardwareIdentity
 			{
 				hashAlgorithm = (HashAlgorithm)CreateSha256();
 			}
-			return hashAlgorithm.ComputeHash(o);
+			return hashAlgorithm.ComputeHash(bytes);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static byte[] ComputeSha256Raw(string e)
+		public static byte[] ComputeSha256Raw(string text)
 		{
-			byte[] array = (byte[])GetBytes2(GetUnicodeEncoding(), e);
+			byte[] bytes = (byte[])GetBytes2(GetUnicodeEncoding(), text);
 			// The bytes are reversed in place before hashing, so this hash differs from
 			// ComputeSha256 for the same input.
-			ReverseArray(array);
+			ReverseArray(bytes);
 			HashAlgorithm hashAlgorithm = null;
 			try
 			{
@@ -44,13 +44,13 @@ namespace HardwareIdentity
 			{
 				hashAlgorithm = (HashAlgorithm)CreateSha256();
 			}
-			return (byte[])ComputeHash3(hashAlgorithm, array);
+			return (byte[])ComputeHash3(hashAlgorithm, bytes);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static string ComputeSha256Text(string e)
+		public static string ComputeSha256Text(string text)
 		{
-			byte[] array = (byte[])GetBytes2(GetUnicodeEncoding(), e);
+			byte[] bytes = (byte[])GetBytes2(GetUnicodeEncoding(), text);
 			HashAlgorithm hashAlgorithm = null;
 			try
 			{
@@ -61,20 +61,20 @@ namespace HardwareIdentity
 				// The Base64 text of a 32-byte hash is always 44 characters long.
 				hashAlgorithm = SHA256.Create();
 			}
-			byte[] array2 = hashAlgorithm.ComputeHash(array);
-			return (string)ToBase64String(array2);
+			byte[] hash = hashAlgorithm.ComputeHash(bytes);
+			return (string)ToBase64String(hash);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static void SaveBytesToFile(string e)
+		public static void SaveBytesToFile(string path)
 		{
 			Document document = CollectSystemInfo();
-			byte[] array = (byte[])FormatResult(document);
+			byte[] report = (byte[])FormatResult(document);
 			// FileMode.Create replaces any existing file at this path.
-			FileStream fileStream = new FileStream(e, FileMode.Create, FileAccess.ReadWrite);
+			FileStream fileStream = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
 			try
 			{
-				WriteStream(fileStream, array, 0, array.Length);
+				WriteStream(fileStream, report, 0, report.Length);
 			}
 			finally
 			{
@@ -83,14 +83,14 @@ namespace HardwareIdentity
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string BuildFlagString(bool e, bool o, bool @as, bool by)
+		internal static string BuildFlagString(bool includeFirstProperty, bool includeTrimmedProperty, bool includeComposite, bool includeClassProperty)
 		{
 			string text = "";
-			if (e)
+			if (includeFirstProperty)
 			{
 				text = ReadFirstPropertyValue();
 			}
-			if (o)
+			if (includeTrimmedProperty)
 			{
 				// A separator is added only when text is already non-empty, so the result never
 				// starts with one. With only the second flag set, the output is just that value.
@@ -98,9 +98,9 @@ namespace HardwareIdentity
 				{
 					text = (string)ConcatStrings(text, ResolveObject(990));
 				}
-				text += (string)ResolveLcwValue();
+				text += (string)ResolveTrimmedPropertyValue();
 			}
-			if (@as)
+			if (includeComposite)
 			{
 				if (text.Length > 0)
 				{
@@ -108,7 +108,7 @@ namespace HardwareIdentity
 				}
 				text = (string)ConcatStrings(text, BuildCompositeValue());
 			}
-			if (by)
+			if (includeClassProperty)
 			{
 				if (GetStringLength(text) > 0)
 				{
@@ -120,22 +120,22 @@ namespace HardwareIdentity
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string BuildOptionsText(bool e, bool o, bool @as, bool by)
+		internal static string BuildOptionsText(bool includeDiskSerial, bool includeTrimmedProperty, bool includeComposite, bool includeClassProperty)
 		{
 			string text = "";
-			if (e)
+			if (includeDiskSerial)
 			{
-				text = (string)ResolveY5Value();
+				text = (string)ResolveDiskSerialNumber();
 			}
-			if (o)
+			if (includeTrimmedProperty)
 			{
 				if (text.Length > 0)
 				{
 					text = (string)ConcatStrings(text, ResolveObject(990));
 				}
-				text += (string)ResolveLcwValue();
+				text += (string)ResolveTrimmedPropertyValue();
 			}
-			if (@as)
+			if (includeComposite)
 			{
 				if (GetStringLength(text) > 0)
 				{
@@ -143,69 +143,69 @@ namespace HardwareIdentity
 				}
 				text = (string)ConcatStrings(text, BuildCompositeValue());
 			}
-			if (by)
+			if (includeClassProperty)
 			{
 				if (text.Length > 0)
 				{
 					text = (string)ConcatStrings(text, LicenseValidator.DecryptString(990));
 				}
-				text = (string)ConcatStrings(text, ResolveSntValue());
+				text = (string)ConcatStrings(text, ResolveClassPropertyValue());
 			}
 			return text;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string BuildSummaryText(bool e, bool o, bool @as, bool by)
+		internal static string BuildSummaryText(bool includeFirstProperty, bool includeIdentity, bool includeJoinedInfoParts, bool includeDiskSerial)
 		{
 			string text = "";
-			if (e)
+			if (includeFirstProperty)
 			{
-				text = (string)ResolveJaxValue();
+				text = (string)ResolveFirstPropertyValue();
 			}
-			if (o)
+			if (includeIdentity)
 			{
 				if (GetStringLength(text) > 0)
 				{
 					text = (string)ConcatStrings(text, ResolveObject(990));
 				}
-				text = (string)ConcatStrings(text, ResolveBozValue());
+				text = (string)ConcatStrings(text, ResolveManagementIdentity());
 			}
-			if (@as)
+			if (includeJoinedInfoParts)
 			{
 				if (GetStringLength(text) > 0)
 				{
 					text += LicenseValidator.DecryptString(990);
 				}
-				text += (string)ResolveJaPValue();
+				text += (string)ResolveJoinedInfoParts();
 			}
-			if (by)
+			if (includeDiskSerial)
 			{
 				if (GetStringLength(text) > 0)
 				{
 					text = (string)ConcatStrings(text, ResolveObject(990));
 				}
-				text = (string)ConcatStrings(text, ResolveY5Value());
+				text = (string)ConcatStrings(text, ResolveDiskSerialNumber());
 			}
 			return text;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string BuildDetailText(bool e, bool o, bool @as, bool by)
+		internal static string BuildDetailText(bool includeFirstProperty, bool includeIdentity, bool includeJoinedInfoParts, bool includeDeviceId)
 		{
 			string text = "";
-			if (e)
+			if (includeFirstProperty)
 			{
-				text = (string)ResolveJaxValue();
+				text = (string)ResolveFirstPropertyValue();
 			}
-			if (o)
+			if (includeIdentity)
 			{
 				if (GetStringLength(text) > 0)
 				{
 					text = (string)ConcatStrings(text, LicenseValidator.DecryptString(990));
 				}
-				text = (string)ConcatStrings(text, ResolveBozValue());
+				text = (string)ConcatStrings(text, ResolveManagementIdentity());
 			}
-			if (@as)
+			if (includeJoinedInfoParts)
 			{
 				if (GetStringLength(text) > 0)
 				{
@@ -213,7 +213,7 @@ namespace HardwareIdentity
 				}
 				text += JoinInfoParts();
 			}
-			if (by)
+			if (includeDeviceId)
 			{
 				if (GetStringLength(text) > 0)
 				{
@@ -225,27 +225,27 @@ namespace HardwareIdentity
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static string BuildCheckDigitText(bool e, bool o, bool @as, bool by)
+		internal static string BuildCheckDigitText(bool includeFirstProperty, bool includeIdentity, bool includeJoinedInfoParts, bool includeSerialNumber)
 		{
 			string text = null;
-			byte[] array = null;
-			byte[] array2 = null;
-			byte[] array3 = null;
-			byte[] array4 = null;
-			byte[] array5 = null;
-			byte[] array6 = null;
-			byte[] array7 = null;
+			byte[] firstPropertyBytes = null;
+			byte[] identityBytes = null;
+			byte[] unicodeTextBytes = null;
+			byte[] joinedInfoBytes = null;
+			byte[] encodedTextBytes = null;
+			byte[] serialNumberBytes = null;
+			byte[] textBytes = null;
 			text = "";
 			// The machine key store setting is applied before any hashing below, so every digit in
 			// this method is computed under it.
 			SetUseMachineKeyStore(true);
-			if (e)
+			if (includeFirstProperty)
 			{
 				// Digits come from fixed byte positions 3 and 11, so ResolveBytesValue must return
 				// at least 12 bytes here or indexing throws.
-				array = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveJaxValue()));
-				text = (string)ConcatStrings(text, array[3].ToString((string)ResolveObject(996)));
-				text = string.Concat(text, array[11].ToString((string)ResolveObject(996)), (string)ResolveObject(990));
+				firstPropertyBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveFirstPropertyValue()));
+				text = (string)ConcatStrings(text, firstPropertyBytes[3].ToString((string)ResolveObject(996)));
+				text = string.Concat(text, firstPropertyBytes[11].ToString((string)ResolveObject(996)), (string)ResolveObject(990));
 			}
 			else
 			{
@@ -253,51 +253,51 @@ namespace HardwareIdentity
 				// so the later branches always have something to hash.
 				text = (string)ResolveObject(1004);
 			}
-			if (o)
+			if (includeIdentity)
 			{
-				array2 = (byte[])ResolveBytesValue(((Encoding)GetUnicodeEncoding()).GetBytes((string)ResolveBozValue()));
-				text = (string)ConcatStrings(text, array2[3].ToString((string)ResolveObject(996)));
-				text = string.Concat(text, array2[11].ToString((string)ResolveObject(996)), (string)ResolveObject(990));
+				identityBytes = (byte[])ResolveBytesValue(((Encoding)GetUnicodeEncoding()).GetBytes((string)ResolveManagementIdentity()));
+				text = (string)ConcatStrings(text, identityBytes[3].ToString((string)ResolveObject(996)));
+				text = string.Concat(text, identityBytes[11].ToString((string)ResolveObject(996)), (string)ResolveObject(990));
 			}
 			else
 			{
 				// The disabled branches hash the text built so far, so any change to an earlier
 				// part or its format also changes these digits. This branch reads position 15 and
 				// needs at least 16 bytes.
-				array3 = (byte[])ResolveBytesValue(GetBytes2(Encoding.Unicode, text));
-				text = (string)ConcatStrings(text, array3[15].ToString((string)ResolveObject(996)));
-				text = (string)ConcatThreeStrings(text, array3[7].ToString((string)ResolveObject(996)), ResolveObject(990));
+				unicodeTextBytes = (byte[])ResolveBytesValue(GetBytes2(Encoding.Unicode, text));
+				text = (string)ConcatStrings(text, unicodeTextBytes[15].ToString((string)ResolveObject(996)));
+				text = (string)ConcatThreeStrings(text, unicodeTextBytes[7].ToString((string)ResolveObject(996)), ResolveObject(990));
 			}
-			if (@as)
+			if (includeJoinedInfoParts)
 			{
-				array4 = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveJaPValue()));
-				text = (string)ConcatStrings(text, array4[3].ToString((string)ResolveObject(996)));
-				text = string.Concat(text, array4[11].ToString((string)ResolveObject(996)), (string)ResolveObject(990));
-			}
-			else
-			{
-				array5 = (byte[])ResolveBytesValue(((Encoding)GetUnicodeEncoding()).GetBytes(text));
-				text = (string)ConcatStrings(text, array5[2].ToString(LicenseValidator.DecryptString(996)));
-				text = string.Concat(text, array5[14].ToString(LicenseValidator.DecryptString(996)), LicenseValidator.DecryptString(990));
-			}
-			if (by)
-			{
-				array6 = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveAkwValue()));
-				text = (string)ConcatStrings(text, array6[3].ToString((string)ResolveObject(996)));
-				text = (string)ConcatThreeStrings(text, array6[11].ToString((string)ResolveObject(996)), ResolveObject(990));
+				joinedInfoBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveJoinedInfoParts()));
+				text = (string)ConcatStrings(text, joinedInfoBytes[3].ToString((string)ResolveObject(996)));
+				text = string.Concat(text, joinedInfoBytes[11].ToString((string)ResolveObject(996)), (string)ResolveObject(990));
 			}
 			else
 			{
-				array7 = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), text));
-				text = (string)ConcatStrings(text, array7[1].ToString((string)ResolveObject(996)));
-				text = string.Concat(text, array7[9].ToString((string)ResolveObject(996)), (string)ResolveObject(990));
+				encodedTextBytes = (byte[])ResolveBytesValue(((Encoding)GetUnicodeEncoding()).GetBytes(text));
+				text = (string)ConcatStrings(text, encodedTextBytes[2].ToString(LicenseValidator.DecryptString(996)));
+				text = string.Concat(text, encodedTextBytes[14].ToString(LicenseValidator.DecryptString(996)), LicenseValidator.DecryptString(990));
+			}
+			if (includeSerialNumber)
+			{
+				serialNumberBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveSerialNumber()));
+				text = (string)ConcatStrings(text, serialNumberBytes[3].ToString((string)ResolveObject(996)));
+				text = (string)ConcatThreeStrings(text, serialNumberBytes[11].ToString((string)ResolveObject(996)), ResolveObject(990));
+			}
+			else
+			{
+				textBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), text));
+				text = (string)ConcatStrings(text, textBytes[1].ToString((string)ResolveObject(996)));
+				text = string.Concat(text, textBytes[9].ToString((string)ResolveObject(996)), (string)ResolveObject(990));
 			}
 			// The final two digits cover the whole accumulated text, so they change whenever any
 			// earlier part does.
-			byte[] array8 = (byte[])ResolveBytesValue(((Encoding)GetUnicodeEncoding()).GetBytes(text));
-			text = (string)ConcatStrings(text, array8[1].ToString((string)ResolveObject(996)));
+			byte[] finalBytes = (byte[])ResolveBytesValue(((Encoding)GetUnicodeEncoding()).GetBytes(text));
+			text = (string)ConcatStrings(text, finalBytes[1].ToString((string)ResolveObject(996)));
 			// No separator follows these last digits, unlike every earlier pair.
-			text += array8[9].ToString(LicenseValidator.DecryptString(996));
+			text += finalBytes[9].ToString(LicenseValidator.DecryptString(996));
 			return text;
 		}
 	}

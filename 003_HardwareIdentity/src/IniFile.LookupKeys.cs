@@ -13,7 +13,7 @@ namespace HardwareIdentity
         /// four sections decides the result, and reordering them changes every key already issued.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string ComposeLookupKey(bool includeFirstProperty, bool includeIdentity, bool includeJaP, bool includeYdk)
+        internal static string ComposeLookupKey(bool includeFirstProperty, bool includeIdentity, bool includeJoinedInfoParts, bool includeSecondaryIdentifier)
         {
             // The key starts empty, so when the first flag is set, the first section's output is
             // the whole key up to that point.
@@ -51,11 +51,11 @@ namespace HardwareIdentity
                 key = (string)ConcatThreeStrings(key, keyHash[7].ToString((string)ResolveObject(996)), ResolveObject(990));
             }
 
-            if (includeJaP)
+            if (includeJoinedInfoParts)
             {
-                byte[] jaPHash = LicenseValidator.HashBytes((byte[])GetBytes2(GetUnicodeEncoding(), ResolveJaPValue()));
-                key += jaPHash[3].ToString((string)ResolveObject(996));
-                key = string.Concat(key, jaPHash[11].ToString(LicenseValidator.DecryptString(996)), LicenseValidator.DecryptString(990));
+                byte[] joinedInfoHash = LicenseValidator.HashBytes((byte[])GetBytes2(GetUnicodeEncoding(), ResolveJoinedInfoParts()));
+                key += joinedInfoHash[3].ToString((string)ResolveObject(996));
+                key = string.Concat(key, joinedInfoHash[11].ToString(LicenseValidator.DecryptString(996)), LicenseValidator.DecryptString(990));
             }
             else
             {
@@ -66,11 +66,11 @@ namespace HardwareIdentity
                 key = (string)ConcatThreeStrings(key, keyBytes[14].ToString((string)ResolveObject(996)), ResolveObject(990));
             }
 
-            if (includeYdk)
+            if (includeSecondaryIdentifier)
             {
-                byte[] ydkBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveYdkValue()));
-                key += ydkBytes[3].ToString((string)ResolveObject(996));
-                key = (string)ConcatThreeStrings(key, ydkBytes[11].ToString(LicenseValidator.DecryptString(996)), ResolveObject(990));
+                byte[] secondaryIdentifierBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveSecondaryIdentifier()));
+                key += secondaryIdentifierBytes[3].ToString((string)ResolveObject(996));
+                key = (string)ConcatThreeStrings(key, secondaryIdentifierBytes[11].ToString(LicenseValidator.DecryptString(996)), ResolveObject(990));
             }
             else
             {
@@ -95,22 +95,22 @@ namespace HardwareIdentity
         /// must keep its own section order.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static string ComposeSecondaryKey(bool includeJax, bool includeIdentity, bool includeJaP, bool includeSks)
+        internal static string ComposeSecondaryKey(bool includeFirstProperty, bool includeIdentity, bool includeJoinedInfoParts, bool includeDeviceIdentifier)
         {
             string key = "";
             SetUseMachineKeyStore(true);
 
             // When the first flag is off, the key is seeded with the same fixed resolved string
             // used by ComposeLookupKey.
-            if (!includeJax)
+            if (!includeFirstProperty)
             {
                 key = (string)ResolveObject(1004);
             }
             else
             {
-                byte[] jaxHash = LicenseValidator.HashBytes((byte[])GetBytes2(GetUnicodeEncoding(), ResolveJaxValue()));
-                key = (string)ConcatStrings(key, jaxHash[3].ToString((string)ResolveObject(996)));
-                key = string.Concat(key, jaxHash[11].ToString(LicenseValidator.DecryptString(996)), (string)ResolveObject(990));
+                byte[] firstPropertyHash = LicenseValidator.HashBytes((byte[])GetBytes2(GetUnicodeEncoding(), ResolveFirstPropertyValue()));
+                key = (string)ConcatStrings(key, firstPropertyHash[3].ToString((string)ResolveObject(996)));
+                key = string.Concat(key, firstPropertyHash[11].ToString(LicenseValidator.DecryptString(996)), (string)ResolveObject(990));
             }
 
             if (includeIdentity)
@@ -128,11 +128,11 @@ namespace HardwareIdentity
                 key = (string)ConcatThreeStrings(key, keyHash[7].ToString(LicenseValidator.DecryptString(996)), LicenseValidator.DecryptString(990));
             }
 
-            if (includeJaP)
+            if (includeJoinedInfoParts)
             {
-                byte[] jaPHash = LicenseValidator.HashBytes((byte[])GetBytes2(GetUnicodeEncoding(), ResolveJaPValue()));
-                key = (string)ConcatStrings(key, jaPHash[3].ToString(LicenseValidator.DecryptString(996)));
-                key = (string)ConcatThreeStrings(key, jaPHash[11].ToString(LicenseValidator.DecryptString(996)), ResolveObject(990));
+                byte[] joinedInfoHash = LicenseValidator.HashBytes((byte[])GetBytes2(GetUnicodeEncoding(), ResolveJoinedInfoParts()));
+                key = (string)ConcatStrings(key, joinedInfoHash[3].ToString(LicenseValidator.DecryptString(996)));
+                key = (string)ConcatThreeStrings(key, joinedInfoHash[11].ToString(LicenseValidator.DecryptString(996)), ResolveObject(990));
             }
             else
             {
@@ -143,11 +143,11 @@ namespace HardwareIdentity
                 key = (string)ConcatThreeStrings(key, unicodeBytes[14].ToString(LicenseValidator.DecryptString(996)), LicenseValidator.DecryptString(990));
             }
 
-            if (includeSks)
+            if (includeDeviceIdentifier)
             {
-                byte[] sksBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveSksValue()));
-                key += sksBytes[3].ToString((string)ResolveObject(996));
-                key = (string)ConcatThreeStrings(key, sksBytes[11].ToString((string)ResolveObject(996)), LicenseValidator.DecryptString(990));
+                byte[] deviceIdentifierBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveDeviceIdentifier()));
+                key += deviceIdentifierBytes[3].ToString((string)ResolveObject(996));
+                key = (string)ConcatThreeStrings(key, deviceIdentifierBytes[11].ToString((string)ResolveObject(996)), LicenseValidator.DecryptString(990));
             }
             else
             {

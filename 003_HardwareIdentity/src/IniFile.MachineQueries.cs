@@ -14,9 +14,9 @@ namespace HardwareIdentity
             {
                 try
                 {
-                    // A value from ResolveBbomValue takes precedence; WMI is only queried when
+                    // A value from ResolveBaseboardValue takes precedence; WMI is only queried when
                     // that value has length zero.
-                    string identity = (string)ResolveBbomValue();
+                    string identity = (string)ResolveBaseboardValue();
                     if (GetStringLength(identity) == 0)
                     {
                         identity = String.Empty;
@@ -93,7 +93,7 @@ namespace HardwareIdentity
                 {
                     // The order of the parts matters: swapping them yields a different composite
                     // string for the same machine.
-                    cachedTextTen = String.Concat((string)ResolveCvvValue(), (string)ResolveObject(990), (string)ResolveDikValue());
+                    cachedTextTen = String.Concat((string)ResolveCompositeFirstPart(), (string)ResolveObject(990), (string)ResolveCompositeSecondPart());
                 }
                 catch
                 {
@@ -116,9 +116,9 @@ namespace HardwareIdentity
                 {
                     cachedTextEleven = (string)ConcatStringArray(new string[]
                     {
-                        (string)ResolveCvvValue(),
+                        (string)ResolveCompositeFirstPart(),
                         (string)ResolveObject(990),
-                        (string)ResolveDikValue(),
+                        (string)ResolveCompositeSecondPart(),
                         (string)ResolveObject(990),
                         GetFallbackValue()
                     });
@@ -140,7 +140,7 @@ namespace HardwareIdentity
         {
             if (!cachedTextTwelveLoaded)
             {
-                cachedTextTwelve = (string)ResolveScValue();
+                cachedTextTwelve = (string)ResolveQueriedFirstProperty();
                 cachedTextTwelveLoaded = true;
             }
             return cachedTextTwelve;
@@ -210,7 +210,7 @@ namespace HardwareIdentity
         {
             if (!cachedTextThirteenLoaded)
             {
-                cachedTextThirteen = (string)ResolveAjoValue();
+                cachedTextThirteen = (string)ResolveFoundPropertyValue();
                 cachedTextThirteenLoaded = true;
             }
             return cachedTextThirteen;

@@ -15,9 +15,9 @@ namespace HardwareIdentity
 			/// <summary>
 			/// Throws InvalidCastException unless e is an IniReader.
 			/// </summary>
-			internal static int GetColumnOf(object e)
+			internal static int GetColumnOf(object reader)
 			{
-				return ((IniReader)e).Column;
+				return ((IniReader)reader).Column;
 			}
 
 			internal static bool ReturnTrue()
@@ -33,14 +33,14 @@ namespace HardwareIdentity
 			/// <summary>
 			/// Throws InvalidCastException unless e is an IniReader.
 			/// </summary>
-			internal static int GetLineOf(object e)
+			internal static int GetLineOf(object reader)
 			{
-				return ((IniReader)e).Line;
+				return ((IniReader)reader).Line;
 			}
 
-			internal static object GetMessageOf(object e)
+			internal static object GetMessageOf(object exception)
 			{
-				return ((Exception)e).Message;
+				return ((Exception)exception).Message;
 			}
 
 			internal static object FormatNumber(int e)
@@ -48,9 +48,9 @@ namespace HardwareIdentity
 				return LicenseValidator.DecryptString(e);
 			}
 
-			internal static object FormatWith(object e, object o, object args)
+			internal static object FormatWith(object provider, object format, object args)
 			{
-				return string.Format((IFormatProvider)e, (string)o, (object[])args);
+				return string.Format((IFormatProvider)provider, (string)format, (object[])args);
 			}
 
 			internal static void Fail()
@@ -58,14 +58,14 @@ namespace HardwareIdentity
 				Bootstrapper.DoNothing();
 			}
 
-			internal static void CopyObjectData(object e, object o, StreamingContext context)
+			internal static void CopyObjectData(object exception, object info, StreamingContext context)
 			{
-				((Exception)e).GetObjectData((SerializationInfo)o, context);
+				((Exception)exception).GetObjectData((SerializationInfo)info, context);
 			}
 
-			internal static void AddIntValue(object e, object o, int value)
+			internal static void AddIntValue(object info, object name, int value)
 			{
-				((SerializationInfo)e).AddValue((string)o, value);
+				((SerializationInfo)info).AddValue((string)name, value);
 			}
 
 			internal static void InitStatics()
@@ -76,7 +76,7 @@ namespace HardwareIdentity
 
 		internal class FormatVersionAttribute : Attribute
 		{
-			public FormatVersionAttribute(ulong e)
+			public FormatVersionAttribute(ulong version)
 			{
 				Bootstrapper.DoNothing();
 			}

@@ -179,7 +179,7 @@ namespace HardwareIdentity {
 
             var decoder = new IniFile();
 
-            return (string)ResolveXtzValue(TransformStreamReverse(decoder, memoryStream, true));
+            return (string)ResolveBytesToHex(TransformStreamReverse(decoder, memoryStream, true));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -203,7 +203,7 @@ namespace HardwareIdentity {
 
             var encrypted = (byte[])EncryptStream(encoder, memoryStream, key, true);
 
-            return (string)ResolveBjyValue(ToBase64String(encrypted));
+            return (string)ResolveConvertedText(ToBase64String(encrypted));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -265,7 +265,7 @@ namespace HardwareIdentity {
                 buffer[i] = Convert.ToByte(text[i]);
             }
 
-            return (string)ResolveQcoValue(buffer);
+            return (string)ResolveEncryptedHex(buffer);
         }
     }
 }

@@ -67,7 +67,7 @@ internal sealed partial class IniFile
         cachedTextTwoLoaded = false;
         cachedDeviceId = "";
         cachedTextThreeLoaded = false;
-        cachedMachineName = "";
+        cachedDiskSerialNumber = "";
         cachedTextFourLoaded = false;
         cachedTextFive = "";
         cachedTextFiveLoaded = false;
@@ -360,37 +360,37 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveLcwValue()
+    internal static object ResolveTrimmedPropertyValue()
     {
         return ReadTrimmedPropertyValue();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveY5Value()
+    internal static object ResolveDiskSerialNumber()
     {
-        return GetMachineName();
+        return ReadDiskSerialNumber();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveSntValue()
+    internal static object ResolveClassPropertyValue()
     {
         return ReadClassPropertyValue();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveJaxValue()
+    internal static object ResolveFirstPropertyValue()
     {
         return ReadFirstPropertyValue();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveBozValue()
+    internal static object ResolveManagementIdentity()
     {
         return QueryManagementIdentity();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveJaPValue()
+    internal static object ResolveJoinedInfoParts()
     {
         return JoinInfoParts();
     }
@@ -416,19 +416,19 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveAkwValue()
+    internal static object ResolveSerialNumber()
     {
         return ReadSerialNumber();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveYdkValue()
+    internal static object ResolveSecondaryIdentifier()
     {
         return FindSecondaryIdentifier();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveSksValue()
+    internal static object ResolveDeviceIdentifier()
     {
         return FindDeviceIdentifier();
     }
@@ -516,7 +516,7 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveBqbValue()
+    internal static object ResolveDriveSerialNumber()
     {
         return DiskSerialReader.ReadSerialNumber();
     }
@@ -534,19 +534,19 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveBbomValue()
+    internal static object ResolveBaseboardValue()
     {
         return BaseboardReader.ReadValue();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveCvvValue()
+    internal static object ResolveCompositeFirstPart()
     {
         return GetLazyValue();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveDikValue()
+    internal static object ResolveCompositeSecondPart()
     {
         return ResolveCachedText();
     }
@@ -558,13 +558,13 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveScValue()
+    internal static object ResolveQueriedFirstProperty()
     {
         return QueryFirstPropertyValue();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveAjoValue()
+    internal static object ResolveFoundPropertyValue()
     {
         return FindPropertyValue();
     }
@@ -607,7 +607,7 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveXtzValue(object bytes)
+    internal static object ResolveBytesToHex(object bytes)
     {
         return BytesToHex((byte[])bytes);
     }
@@ -619,7 +619,7 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveBjyValue(object text)
+    internal static object ResolveConvertedText(object text)
     {
         return ConvertText((string)text);
     }
@@ -645,7 +645,7 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ResolveQcoValue(object bytes)
+    internal static object ResolveEncryptedHex(object bytes)
     {
         return DecompressToString((byte[])bytes);
     }

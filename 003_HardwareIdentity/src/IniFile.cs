@@ -31,7 +31,7 @@ namespace HardwareIdentity
 
         private static bool cachedTextThreeLoaded;
 
-        private static string cachedMachineName;
+        private static string cachedDiskSerialNumber;
 
         private static bool cachedTextFourLoaded;
 

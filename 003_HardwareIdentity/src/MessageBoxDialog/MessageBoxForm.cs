@@ -226,63 +226,63 @@ namespace MessageBoxDialog
             /// Every setter calls Invalidate so a colour or mode change shows at once; the form's
             /// wrapper properties rely on this.
             /// </summary>
-            public void SetGradientBegin(Color e)
+            public void SetGradientBegin(Color value)
             {
-                gradientBegin = e;
+                gradientBegin = value;
                 Invalidate();
             }
             public bool GetSigmaBell()
             {
                 return sigmaBell;
             }
-            public void SetSigmaBell(bool e)
+            public void SetSigmaBell(bool value)
             {
-                sigmaBell = e;
+                sigmaBell = value;
                 Invalidate();
             }
             public bool GetHorizontalGradient()
             {
                 return horizontalGradient;
             }
-            public void SetHorizontalGradient(bool e)
+            public void SetHorizontalGradient(bool value)
             {
-                horizontalGradient = e;
+                horizontalGradient = value;
                 Invalidate();
             }
             public bool GetReverseGradient()
             {
                 return reverseGradient;
             }
-            public void SetReverseGradient(bool e)
+            public void SetReverseGradient(bool value)
             {
-                reverseGradient = e;
+                reverseGradient = value;
                 Invalidate();
             }
             public bool GetDiagonalGradient()
             {
                 return diagonalGradient;
             }
-            public void SetDiagonalGradient(bool e)
+            public void SetDiagonalGradient(bool value)
             {
-                diagonalGradient = e;
+                diagonalGradient = value;
                 Invalidate();
             }
             public bool GetGradientEnabled()
             {
                 return gradientEnabled;
             }
-            public void SetGradientEnabled(bool e)
+            public void SetGradientEnabled(bool value)
             {
-                gradientEnabled = e;
+                gradientEnabled = value;
                 Invalidate();
             }
             public Color GetGradientEnd()
             {
                 return gradientEnd;
             }
-            public void SetGradientEndColor(Color e)
+            public void SetGradientEndColor(Color value)
             {
-                gradientEnd = e;
+                gradientEnd = value;
                 Invalidate();
             }
             /// <summary>
