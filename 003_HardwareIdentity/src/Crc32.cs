@@ -72,14 +72,14 @@ public static void InitializeTable(uint polynomial)
 	}
 	tableBuilt = true;
 }
-public static void UpdateWithInt(int value)
+public static void InitializeTableWithInt(int value)
 {
 	byte[] bytes = BitConverter.GetBytes(value);
 	// Keeps the same bits as the int, so -1 becomes 0xFFFFFFFF.
 	uint number = BitConverter.ToUInt32(bytes, 0);
 	InitializeTable(number);
 }
-public static void UpdateWithLong(long value)
+public static void InitializeTableWithLong(long value)
 {
 	// Only the low 32 bits are kept, so 0x1_0000_0005 gives 5.
 	uint number = (uint)(value & 0xFFFFFFFF);

@@ -21,7 +21,7 @@ internal static object ToBase64(object data)
 {
 	return Convert.ToBase64String((byte[])data);
 }
-internal static object GetString2(int id)
+internal static object GetString(int id)
 {
 	return LicenseValidator.DecryptString(id);
 }

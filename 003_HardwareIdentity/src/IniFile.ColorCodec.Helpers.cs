@@ -21,7 +21,7 @@ namespace HardwareIdentity
                 return Color.FromArgb(red, green, blue);
             }
 
-            internal static void DrawIcon3(Graphics graphics, Icon icon, int x, int y)
+            internal static void DrawIcon(Graphics graphics, Icon icon, int x, int y)
             {
                 graphics.DrawIcon(icon, x, y);
             }

@@ -141,7 +141,7 @@ namespace HardwareIdentity
             /// </summary>
             public static Color HexToColor(string text) => MakeColor(ParseByte(text.Substring(0, 3)), Convert.ToByte((string)SubstringOf(text, 3, 3)), Convert.ToByte(text.Substring(6, 3)));
 
-            public static void DrawIcon2(Icon icon, Graphics graphics) { DrawIcon3(graphics, icon, 0, 0); }
+            public static void DrawIcon2(Icon icon, Graphics graphics) { DrawIcon(graphics, icon, 0, 0); }
 
             /// <summary>
             /// Each flag turns on one check against one 4-character block of the normalized key.

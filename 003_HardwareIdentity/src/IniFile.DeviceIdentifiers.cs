@@ -334,7 +334,7 @@ namespace HardwareIdentity
                 {
                     string text = string.Empty;
                     ManagementClass managementClass = new ManagementClass((string)ResolveObject(908));
-                    ManagementObjectCollection managementObjectCollection = (ManagementObjectCollection)GetInstances2(managementClass);
+                    ManagementObjectCollection managementObjectCollection = (ManagementObjectCollection)GetInstances(managementClass);
                     ManagementObjectCollection.ManagementObjectEnumerator managementObjectEnumerator = managementObjectCollection.GetEnumerator();
                     try
                     {
@@ -395,7 +395,7 @@ namespace HardwareIdentity
                     if (AreStringsEqual(text, string.Empty))
                     {
                         ManagementClass managementClass = new ManagementClass(LicenseValidator.DecryptString(1450));
-                        ManagementObjectCollection managementObjectCollection = (ManagementObjectCollection)GetInstances2(managementClass);
+                        ManagementObjectCollection managementObjectCollection = (ManagementObjectCollection)GetInstances(managementClass);
                         ManagementObjectCollection.ManagementObjectEnumerator managementObjectEnumerator = (ManagementObjectCollection.ManagementObjectEnumerator)GetObjectEnumerator(managementObjectCollection);
                         try
                         {
@@ -452,7 +452,7 @@ namespace HardwareIdentity
                 {
                     string text = string.Empty;
                     ManagementClass managementClass = new ManagementClass((string)ResolveObject(1492));
-                    ManagementObjectCollection managementObjectCollection = (ManagementObjectCollection)GetInstances2(managementClass);
+                    ManagementObjectCollection managementObjectCollection = (ManagementObjectCollection)GetInstances(managementClass);
                     ManagementObjectCollection.ManagementObjectEnumerator managementObjectEnumerator = managementObjectCollection.GetEnumerator();
                     try
                     {

@@ -35,7 +35,7 @@ namespace HardwareIdentity {
                     }
                 }
                 // The writer is closed only after every section has been written.
-                writer.Close3();
+                writer.Close();
             }
 
             /// <summary>
@@ -88,7 +88,7 @@ namespace HardwareIdentity {
                             break;
                     }
                 }
-                reader.Close2();
+                reader.Close();
             }
 
             /// <summary>

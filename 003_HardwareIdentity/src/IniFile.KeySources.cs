@@ -13,7 +13,7 @@ namespace HardwareIdentity
 		{
 			// UTF-16 encoding gives a different hash than UTF-8 for the same text, so the stored
 			// values must use the same encoding.
-			byte[] bytes = (byte[])GetBytes2(GetUnicodeEncoding(), text);
+			byte[] bytes = (byte[])GetBytes(GetUnicodeEncoding(), text);
 			HashAlgorithm hashAlgorithm = null;
 			try
 			{
@@ -31,7 +31,7 @@ namespace HardwareIdentity
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static byte[] ComputeSha256Raw(string text)
 		{
-			byte[] bytes = (byte[])GetBytes2(GetUnicodeEncoding(), text);
+			byte[] bytes = (byte[])GetBytes(GetUnicodeEncoding(), text);
 			// The bytes are reversed in place before hashing, so this hash differs from
 			// ComputeSha256 for the same input.
 			ReverseArray(bytes);
@@ -44,13 +44,13 @@ namespace HardwareIdentity
 			{
 				hashAlgorithm = (HashAlgorithm)CreateSha256();
 			}
-			return (byte[])ComputeHash3(hashAlgorithm, bytes);
+			return (byte[])ComputeHash(hashAlgorithm, bytes);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static string ComputeSha256Text(string text)
 		{
-			byte[] bytes = (byte[])GetBytes2(GetUnicodeEncoding(), text);
+			byte[] bytes = (byte[])GetBytes(GetUnicodeEncoding(), text);
 			HashAlgorithm hashAlgorithm = null;
 			try
 			{
@@ -69,7 +69,7 @@ namespace HardwareIdentity
 		public static void SaveBytesToFile(string path)
 		{
 			Document document = CollectSystemInfo();
-			byte[] report = (byte[])FormatResult(document);
+			byte[] report = (byte[])SerializeDocument(document);
 			// FileMode.Create replaces any existing file at this path.
 			FileStream fileStream = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
 			try
@@ -243,7 +243,7 @@ namespace HardwareIdentity
 			{
 				// Digits come from fixed byte positions 3 and 11, so ResolveBytesValue must return
 				// at least 12 bytes here or indexing throws.
-				firstPropertyBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveFirstPropertyValue()));
+				firstPropertyBytes = (byte[])ResolveBytesValue(GetBytes(GetUnicodeEncoding(), ResolveFirstPropertyValue()));
 				text = (string)ConcatStrings(text, firstPropertyBytes[3].ToString((string)ResolveObject(996)));
 				text = string.Concat(text, firstPropertyBytes[11].ToString((string)ResolveObject(996)), (string)ResolveObject(990));
 			}
@@ -264,13 +264,13 @@ namespace HardwareIdentity
 				// The disabled branches hash the text built so far, so any change to an earlier
 				// part or its format also changes these digits. This branch reads position 15 and
 				// needs at least 16 bytes.
-				unicodeTextBytes = (byte[])ResolveBytesValue(GetBytes2(Encoding.Unicode, text));
+				unicodeTextBytes = (byte[])ResolveBytesValue(GetBytes(Encoding.Unicode, text));
 				text = (string)ConcatStrings(text, unicodeTextBytes[15].ToString((string)ResolveObject(996)));
 				text = (string)ConcatThreeStrings(text, unicodeTextBytes[7].ToString((string)ResolveObject(996)), ResolveObject(990));
 			}
 			if (includeJoinedInfoParts)
 			{
-				joinedInfoBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveJoinedInfoParts()));
+				joinedInfoBytes = (byte[])ResolveBytesValue(GetBytes(GetUnicodeEncoding(), ResolveJoinedInfoParts()));
 				text = (string)ConcatStrings(text, joinedInfoBytes[3].ToString((string)ResolveObject(996)));
 				text = string.Concat(text, joinedInfoBytes[11].ToString((string)ResolveObject(996)), (string)ResolveObject(990));
 			}
@@ -282,13 +282,13 @@ namespace HardwareIdentity
 			}
 			if (includeSerialNumber)
 			{
-				serialNumberBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveSerialNumber()));
+				serialNumberBytes = (byte[])ResolveBytesValue(GetBytes(GetUnicodeEncoding(), ResolveSerialNumber()));
 				text = (string)ConcatStrings(text, serialNumberBytes[3].ToString((string)ResolveObject(996)));
 				text = (string)ConcatThreeStrings(text, serialNumberBytes[11].ToString((string)ResolveObject(996)), ResolveObject(990));
 			}
 			else
 			{
-				textBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), text));
+				textBytes = (byte[])ResolveBytesValue(GetBytes(GetUnicodeEncoding(), text));
 				text = (string)ConcatStrings(text, textBytes[1].ToString((string)ResolveObject(996)));
 				text = string.Concat(text, textBytes[9].ToString((string)ResolveObject(996)), (string)ResolveObject(990));
 			}

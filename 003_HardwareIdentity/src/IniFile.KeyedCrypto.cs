@@ -10,7 +10,7 @@ namespace HardwareIdentity
     internal sealed partial class IniFile
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public byte[] EncryptStream(MemoryStream input, byte[] key, bool useSalt)
+        public byte[] DecryptStreamWithKey(MemoryStream input, byte[] key, bool useSalt)
         {
             string ivText = primaryIv;
             switch(useSalt) {
@@ -135,42 +135,42 @@ crypto.FlushFinalBlock();
 ManagementObjectCollection instances = managementClass.GetInstances();
 foreach(ManagementObject instance in instances) {
     ReportNode node = new ReportNode(StringTable.LicenseValidator.DecryptString(764));
-    SetThreeStrings(node, StringTable.LicenseValidator.DecryptString(776), 
+    AddEntry(node, StringTable.LicenseValidator.DecryptString(776), 
     instance[StringTable.LicenseValidator.DecryptString(776)] == null ? "" :
     instance[StringTable.LicenseValidator.DecryptString(776)].ToString(), "");
-    SetThreeStrings(node, StringTable.LicenseValidator.DecryptString(804), 
+    AddEntry(node, StringTable.LicenseValidator.DecryptString(804), 
     instance[StringTable.LicenseValidator.DecryptString(804)] == null ? "" :
     instance[StringTable.LicenseValidator.DecryptString(804)].ToString(), "");
-    SetThreeStrings(node, StringTable.LicenseValidator.DecryptString(822), 
+    AddEntry(node, StringTable.LicenseValidator.DecryptString(822), 
     instance[StringTable.LicenseValidator.DecryptString(822)] == null ? "" :
     instance[StringTable.LicenseValidator.DecryptString(822)].ToString(), "");
-    AddItem(GetResultText(document), node);
+    AddItem(GetSections(document), node);
 }
             }
             using(ManagementClass managementClass = new ManagementClass(StringTable.LicenseValidator.DecryptString(860))) {
 ManagementObjectCollection instances = managementClass.GetInstances();
 foreach(ManagementObject instance in instances) {
     ReportNode node = new ReportNode(StringTable.LicenseValidator.DecryptString(894));
-    SetThreeStrings(node, StringTable.LicenseValidator.DecryptString(776), 
+    AddEntry(node, StringTable.LicenseValidator.DecryptString(776), 
     instance[StringTable.LicenseValidator.DecryptString(776)] == null ? "" :
     instance[StringTable.LicenseValidator.DecryptString(776)].ToString(), "");
-    AddItem(GetResultText(document), node);
+    AddItem(GetSections(document), node);
 }
             }
             using(ManagementClass managementClass = new ManagementClass(StringTable.LicenseValidator.DecryptString(908))) {
 ManagementObjectCollection instances = managementClass.GetInstances();
 foreach(ManagementObject instance in instances) {
     ReportNode node = new ReportNode(StringTable.LicenseValidator.DecryptString(942));
-    SetThreeStrings(node, StringTable.LicenseValidator.DecryptString(776), 
+    AddEntry(node, StringTable.LicenseValidator.DecryptString(776), 
     instance[StringTable.LicenseValidator.DecryptString(776)] == null ? "" :
     instance[StringTable.LicenseValidator.DecryptString(776)].ToString(), "");
-    SetThreeStrings(node, StringTable.LicenseValidator.DecryptString(28), 
+    AddEntry(node, StringTable.LicenseValidator.DecryptString(28), 
     instance[StringTable.LicenseValidator.DecryptString(28)] == null ? "" :
     instance[StringTable.LicenseValidator.DecryptString(28)].ToString(), "");
-    SetThreeStrings(node, StringTable.LicenseValidator.DecryptString(964), 
+    AddEntry(node, StringTable.LicenseValidator.DecryptString(964), 
     instance[StringTable.LicenseValidator.DecryptString(964)] == null ? "" :
     instance[StringTable.LicenseValidator.DecryptString(964)].ToString(), "");
-    AddItem(GetResultText(document), node);
+    AddItem(GetSections(document), node);
 }
             }
             System.IO.MemoryStream stream = new System.IO.MemoryStream();
@@ -191,7 +191,7 @@ return stream.ToArray();
                 algorithm = SHA256.Create();
             }
             hash = algorithm.ComputeHash(data);
-            return DecompressToString(hash);
+            return EncryptToHex(hash);
         }
     }
 }

@@ -28,7 +28,7 @@ namespace HardwareIdentity
             }
             else
             {
-                byte[] firstHash = LicenseValidator.HashBytes((byte[])GetBytes2(GetUnicodeEncoding(), ReadFirstPropertyValue()));
+                byte[] firstHash = LicenseValidator.HashBytes((byte[])GetBytes(GetUnicodeEncoding(), ReadFirstPropertyValue()));
                 // Every section formats bytes 3 and 11 of the hash with the same resolved format
                 // string. The second byte is followed by the resolved separator, so the finished
                 // key is separator-delimited groups.
@@ -38,7 +38,7 @@ namespace HardwareIdentity
 
             if (includeIdentity)
             {
-                byte[] identityHash = LicenseValidator.HashBytes((byte[])GetBytes2(GetUnicodeEncoding(), QueryManagementIdentity()));
+                byte[] identityHash = LicenseValidator.HashBytes((byte[])GetBytes(GetUnicodeEncoding(), QueryManagementIdentity()));
                 key += identityHash[3].ToString(LicenseValidator.DecryptString(996));
                 key = string.Concat(key, identityHash[11].ToString((string)ResolveObject(996)), (string)ResolveObject(990));
             }
@@ -46,14 +46,14 @@ namespace HardwareIdentity
             {
                 // The fallback hashes the key accumulated so far and takes bytes 15 and 7. Its
                 // output therefore depends on every earlier section.
-                byte[] keyHash = LicenseValidator.HashBytes((byte[])GetBytes2(GetUnicodeEncoding(), key));
+                byte[] keyHash = LicenseValidator.HashBytes((byte[])GetBytes(GetUnicodeEncoding(), key));
                 key = (string)ConcatStrings(key, keyHash[15].ToString((string)ResolveObject(996)));
                 key = (string)ConcatThreeStrings(key, keyHash[7].ToString((string)ResolveObject(996)), ResolveObject(990));
             }
 
             if (includeJoinedInfoParts)
             {
-                byte[] joinedInfoHash = LicenseValidator.HashBytes((byte[])GetBytes2(GetUnicodeEncoding(), ResolveJoinedInfoParts()));
+                byte[] joinedInfoHash = LicenseValidator.HashBytes((byte[])GetBytes(GetUnicodeEncoding(), ResolveJoinedInfoParts()));
                 key += joinedInfoHash[3].ToString((string)ResolveObject(996));
                 key = string.Concat(key, joinedInfoHash[11].ToString(LicenseValidator.DecryptString(996)), LicenseValidator.DecryptString(990));
             }
@@ -68,7 +68,7 @@ namespace HardwareIdentity
 
             if (includeSecondaryIdentifier)
             {
-                byte[] secondaryIdentifierBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveSecondaryIdentifier()));
+                byte[] secondaryIdentifierBytes = (byte[])ResolveBytesValue(GetBytes(GetUnicodeEncoding(), ResolveSecondaryIdentifier()));
                 key += secondaryIdentifierBytes[3].ToString((string)ResolveObject(996));
                 key = (string)ConcatThreeStrings(key, secondaryIdentifierBytes[11].ToString(LicenseValidator.DecryptString(996)), ResolveObject(990));
             }
@@ -76,14 +76,14 @@ namespace HardwareIdentity
             {
                 // This fallback encodes with Encoding.Unicode directly. The other sections use
                 // GetUnicodeEncoding().
-                byte[] unicodeBytes = (byte[])ResolveBytesValue(GetBytes2(Encoding.Unicode, key));
+                byte[] unicodeBytes = (byte[])ResolveBytesValue(GetBytes(Encoding.Unicode, key));
                 key = (string)ConcatStrings(key, unicodeBytes[1].ToString((string)ResolveObject(996)));
                 key = string.Concat(key, unicodeBytes[9].ToString((string)ResolveObject(996)), LicenseValidator.DecryptString(990));
             }
 
             // The closing pair, bytes 1 and 9, is appended without a trailing separator, so the
             // key never ends in one.
-            byte[] finalBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), key));
+            byte[] finalBytes = (byte[])ResolveBytesValue(GetBytes(GetUnicodeEncoding(), key));
             key += finalBytes[1].ToString((string)ResolveObject(996));
             key = (string)ConcatStrings(key, finalBytes[9].ToString(LicenseValidator.DecryptString(996)));
             return key;
@@ -108,14 +108,14 @@ namespace HardwareIdentity
             }
             else
             {
-                byte[] firstPropertyHash = LicenseValidator.HashBytes((byte[])GetBytes2(GetUnicodeEncoding(), ResolveFirstPropertyValue()));
+                byte[] firstPropertyHash = LicenseValidator.HashBytes((byte[])GetBytes(GetUnicodeEncoding(), ResolveFirstPropertyValue()));
                 key = (string)ConcatStrings(key, firstPropertyHash[3].ToString((string)ResolveObject(996)));
                 key = string.Concat(key, firstPropertyHash[11].ToString(LicenseValidator.DecryptString(996)), (string)ResolveObject(990));
             }
 
             if (includeIdentity)
             {
-                byte[] identityHash = LicenseValidator.HashBytes((byte[])GetBytes2(GetUnicodeEncoding(), QueryManagementIdentity()));
+                byte[] identityHash = LicenseValidator.HashBytes((byte[])GetBytes(GetUnicodeEncoding(), QueryManagementIdentity()));
                 key = (string)ConcatStrings(key, identityHash[3].ToString((string)ResolveObject(996)));
                 key = (string)ConcatThreeStrings(key, identityHash[11].ToString(LicenseValidator.DecryptString(996)), ResolveObject(990));
             }
@@ -123,14 +123,14 @@ namespace HardwareIdentity
             {
                 // The key so far is hashed here, so this fallback's bytes change whenever the
                 // first section changes.
-                byte[] keyHash = LicenseValidator.HashBytes((byte[])GetBytes2(Encoding.Unicode, key));
+                byte[] keyHash = LicenseValidator.HashBytes((byte[])GetBytes(Encoding.Unicode, key));
                 key += keyHash[15].ToString((string)ResolveObject(996));
                 key = (string)ConcatThreeStrings(key, keyHash[7].ToString(LicenseValidator.DecryptString(996)), LicenseValidator.DecryptString(990));
             }
 
             if (includeJoinedInfoParts)
             {
-                byte[] joinedInfoHash = LicenseValidator.HashBytes((byte[])GetBytes2(GetUnicodeEncoding(), ResolveJoinedInfoParts()));
+                byte[] joinedInfoHash = LicenseValidator.HashBytes((byte[])GetBytes(GetUnicodeEncoding(), ResolveJoinedInfoParts()));
                 key = (string)ConcatStrings(key, joinedInfoHash[3].ToString(LicenseValidator.DecryptString(996)));
                 key = (string)ConcatThreeStrings(key, joinedInfoHash[11].ToString(LicenseValidator.DecryptString(996)), ResolveObject(990));
             }
@@ -138,14 +138,14 @@ namespace HardwareIdentity
             {
                 // Bytes 2 and 14 come from ResolveBytesValue over the key's UTF-16 bytes, as in
                 // the matching fallback of ComposeLookupKey.
-                byte[] unicodeBytes = (byte[])ResolveBytesValue(GetBytes2(Encoding.Unicode, key));
+                byte[] unicodeBytes = (byte[])ResolveBytesValue(GetBytes(Encoding.Unicode, key));
                 key = (string)ConcatStrings(key, unicodeBytes[2].ToString((string)ResolveObject(996)));
                 key = (string)ConcatThreeStrings(key, unicodeBytes[14].ToString(LicenseValidator.DecryptString(996)), LicenseValidator.DecryptString(990));
             }
 
             if (includeDeviceIdentifier)
             {
-                byte[] deviceIdentifierBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), ResolveDeviceIdentifier()));
+                byte[] deviceIdentifierBytes = (byte[])ResolveBytesValue(GetBytes(GetUnicodeEncoding(), ResolveDeviceIdentifier()));
                 key += deviceIdentifierBytes[3].ToString((string)ResolveObject(996));
                 key = (string)ConcatThreeStrings(key, deviceIdentifierBytes[11].ToString((string)ResolveObject(996)), LicenseValidator.DecryptString(990));
             }
@@ -159,7 +159,7 @@ namespace HardwareIdentity
             }
 
             // The final two bytes are appended with no separator, as in ComposeLookupKey.
-            byte[] finalBytes = (byte[])ResolveBytesValue(GetBytes2(GetUnicodeEncoding(), key));
+            byte[] finalBytes = (byte[])ResolveBytesValue(GetBytes(GetUnicodeEncoding(), key));
             key = (string)ConcatStrings(key, finalBytes[1].ToString((string)ResolveObject(996)));
             key = (string)ConcatStrings(key, finalBytes[9].ToString((string)ResolveObject(996)));
             return key;
@@ -184,7 +184,7 @@ namespace HardwareIdentity
             {
                 string text = string.Empty;
                 ManagementClass managementClass = new ManagementClass((string)ResolveObject(1018));
-                ManagementObjectCollection managementObjcts = (ManagementObjectCollection)GetInstances2(managementClass);
+                ManagementObjectCollection managementObjcts = (ManagementObjectCollection)GetInstances(managementClass);
                 ManagementObjectCollection.ManagementObjectEnumerator managementEnumerator = (ManagementObjectCollection.ManagementObjectEnumerator)GetObjectEnumerator(managementObjcts);
                 ManagementObject managementObject;
                 string[] strArray;
@@ -309,7 +309,7 @@ namespace HardwareIdentity
             {
                 string text = string.Empty;
                 ManagementClass managementClass = new ManagementClass((string)ResolveObject(1018));
-                ManagementObjectCollection managementObjcts = (ManagementObjectCollection)GetInstances2(managementClass);
+                ManagementObjectCollection managementObjcts = (ManagementObjectCollection)GetInstances(managementClass);
                 ManagementObjectCollection.ManagementObjectEnumerator managementEnumerator = (ManagementObjectCollection.ManagementObjectEnumerator)GetObjectEnumerator(managementObjcts);
                 ManagementObject managementObject;
                 string[] strArray;

@@ -154,7 +154,7 @@ namespace HardwareIdentity
             {
                 string text = String.Empty;
                 ManagementClass managementClass = new ManagementClass((string)ResolveObject(860));
-                ManagementObjectCollection managementObjectCollection = (ManagementObjectCollection)GetInstances2(managementClass);
+                ManagementObjectCollection managementObjectCollection = (ManagementObjectCollection)GetInstances(managementClass);
                 ManagementObjectCollection.ManagementObjectEnumerator enumerator = (ManagementObjectCollection.ManagementObjectEnumerator)GetObjectEnumerator(managementObjectCollection);
                 try
                 {
@@ -224,7 +224,7 @@ namespace HardwareIdentity
             {
                 string text = String.Empty;
                 ManagementClass managementClass = new ManagementClass(LicenseValidator.DecryptString(860));
-                ManagementObjectCollection managementObjectCollection = (ManagementObjectCollection)GetInstances2(managementClass);
+                ManagementObjectCollection managementObjectCollection = (ManagementObjectCollection)GetInstances(managementClass);
                 ManagementObjectCollection.ManagementObjectEnumerator enumerator = (ManagementObjectCollection.ManagementObjectEnumerator)GetObjectEnumerator(managementObjectCollection);
                 try
                 {
@@ -289,7 +289,7 @@ namespace HardwareIdentity
             {
                 string text = String.Empty;
                 ManagementClass managementClass = new ManagementClass((string)ResolveObject(860));
-                ManagementObjectCollection managementObjectCollection = (ManagementObjectCollection)GetInstances2(managementClass);
+                ManagementObjectCollection managementObjectCollection = (ManagementObjectCollection)GetInstances(managementClass);
                 ManagementObjectCollection.ManagementObjectEnumerator enumerator = (ManagementObjectCollection.ManagementObjectEnumerator)GetObjectEnumerator(managementObjectCollection);
                 try
                 {

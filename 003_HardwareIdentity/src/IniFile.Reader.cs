@@ -356,7 +356,7 @@ namespace HardwareIdentity
 				return result;
 			}
 
-			public void Close2()
+			public void Close()
 			{
 				// Clearing first leaves Name, Value and Comment empty once the reader is closed.
 				ClearBuffers();

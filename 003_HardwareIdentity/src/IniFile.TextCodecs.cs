@@ -126,7 +126,7 @@ namespace HardwareIdentity {
             bytes[2] = ConvertIntToByte(dateTime.Month);
             bytes[3] = ConvertIntToByte(dateTime.Day);
 
-            return DecompressToString(bytes);
+            return EncryptToHex(bytes);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -149,7 +149,7 @@ namespace HardwareIdentity {
 
             var decoder = new IniFile();
 
-            bytes = (byte[])TransformStream(decoder, memoryStream, true);
+            bytes = (byte[])DecryptWithBuiltInKey(decoder, memoryStream, true);
 
             // The first two bytes are formatted and joined into the year, and the last two are
             // used as month and day. The DateTime constructor throws if the month or day is out of
@@ -170,7 +170,7 @@ namespace HardwareIdentity {
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string DecompressToString(byte[] inputBytes) {
+        public static string EncryptToHex(byte[] inputBytes) {
             var memoryStream = new MemoryStream();
 
             memoryStream.Write(inputBytes, 0, inputBytes.Length);
@@ -179,7 +179,7 @@ namespace HardwareIdentity {
 
             var decoder = new IniFile();
 
-            return (string)ResolveBytesToHex(TransformStreamReverse(decoder, memoryStream, true));
+            return (string)ResolveBytesToHex(EncryptWithBuiltInKey(decoder, memoryStream, true));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -201,7 +201,7 @@ namespace HardwareIdentity {
 
             var encoder = new IniFile();
 
-            var encrypted = (byte[])EncryptStream(encoder, memoryStream, key, true);
+            var encrypted = (byte[])EncryptWithKey(encoder, memoryStream, key, true);
 
             return (string)ResolveConvertedText(ToBase64String(encrypted));
         }
@@ -243,7 +243,7 @@ namespace HardwareIdentity {
 
             var decoder = new IniFile();
 
-            var decrypted = (byte[])DecryptStreamWithKey(decoder, memoryStream, key, true);
+            var decrypted = (byte[])DecryptWithKey(decoder, memoryStream, key, true);
 
             var baseStr = "";
             // Each decrypted byte is mapped straight to the char with the same code, 0 to 255,

@@ -39,7 +39,7 @@ internal sealed partial class IniFile
         IniFile decoder = new IniFile();
         // The raw bytes are not the text. They pass through the instance transform first, and only
         // its output is turned into characters.
-        data = (byte[])TransformStream(decoder, stream, true);
+        data = (byte[])DecryptWithBuiltInKey(decoder, stream, true);
         string result = "";
         for (int i = 0; i < data.Length; i++)
         {
@@ -218,7 +218,7 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object CreateEncryptor2(object algorithm, object key, object iv)
+    internal static object CreateEncryptor(object algorithm, object key, object iv)
     {
         // The key and IV lengths must match the algorithm's block and key sizes, or the call
         // throws.
@@ -239,7 +239,7 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object CreateDecryptor2(object algorithm, object key, object iv)
+    internal static object CreateDecryptor(object algorithm, object key, object iv)
     {
         return ((SymmetricAlgorithm)algorithm).CreateDecryptor((byte[])key, (byte[])iv);
     }
@@ -265,13 +265,13 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static void SetThreeStrings(object node, object first, object second, object third)
+    internal static void AddEntry(object node, object first, object second, object third)
     {
         ((ReportNode)node).AddEntry((string)first, (string)second, (string)third);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object GetResultText(object document)
+    internal static object GetSections(object document)
     {
         return ((Document)document).GetBuffer();
     }
@@ -309,7 +309,7 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object GetInstances2(object managementClass)
+    internal static object GetInstances(object managementClass)
     {
         // The returned collection must be disposed to release its WMI objects.
         return ((ManagementClass)managementClass).GetInstances();
@@ -329,13 +329,13 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object ComputeHash3(object algorithm, object data)
+    internal static object ComputeHash(object algorithm, object data)
     {
         return ((HashAlgorithm)algorithm).ComputeHash((byte[])data);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object GetBytes2(object encoding, object text)
+    internal static object GetBytes(object encoding, object text)
     {
         return ((Encoding)encoding).GetBytes((string)text);
     }
@@ -354,7 +354,7 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object FormatResult(object document)
+    internal static object SerializeDocument(object document)
     {
         return DisplaySettings.SerializeSection((Document)document);
     }
@@ -595,13 +595,13 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object TransformStream(object instance, object stream, bool flag)
+    internal static object DecryptWithBuiltInKey(object instance, object stream, bool flag)
     {
         return ((IniFile)instance).DecryptStreamToBytes((MemoryStream)stream, flag);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object TransformStreamReverse(object instance, object stream, bool flag)
+    internal static object EncryptWithBuiltInKey(object instance, object stream, bool flag)
     {
         return ((IniFile)instance).EncryptStreamToBytes((MemoryStream)stream, flag);
     }
@@ -613,7 +613,7 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object EncryptStream(object instance, object stream, object key, bool flag)
+    internal static object EncryptWithKey(object instance, object stream, object key, bool flag)
     {
         return ((IniFile)instance).EncryptStreamWithKey((MemoryStream)stream, (byte[])key, flag);
     }
@@ -631,9 +631,9 @@ internal sealed partial class IniFile
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    internal static object DecryptStreamWithKey(object instance, object stream, object key, bool flag)
+    internal static object DecryptWithKey(object instance, object stream, object key, bool flag)
     {
-        return ((IniFile)instance).EncryptStream((MemoryStream)stream, (byte[])key, flag);
+        return ((IniFile)instance).DecryptStreamWithKey((MemoryStream)stream, (byte[])key, flag);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -647,7 +647,7 @@ internal sealed partial class IniFile
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal static object ResolveEncryptedHex(object bytes)
     {
-        return DecompressToString((byte[])bytes);
+        return EncryptToHex((byte[])bytes);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

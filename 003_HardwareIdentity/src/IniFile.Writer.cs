@@ -26,16 +26,16 @@ namespace HardwareIdentity
             }
 
             /// <summary>
-            /// Close3 closes the inner writer but leaves the disposed flag unset, so a later
+            /// Close closes the inner writer but leaves the disposed flag unset, so a later
             /// Dispose calls Close again on it.
             /// </summary>
-            public void Close3()
+            public void Close()
             {
                 innerWriter.Close();
                 this.state = WriterState.Closed;
             }
 
-            public void Flush2()
+            public void Flush()
             {
                 innerWriter.Flush();
             }

@@ -207,7 +207,7 @@ namespace HardwareIdentity
                 byte[] keyBytes = key;
                 SymmetricAlgorithm algorithm = (SymmetricAlgorithm)ResolveDefault();
                 SetCipherMode(algorithm, CipherMode.CBC);
-                ICryptoTransform transform = (ICryptoTransform)CreateDecryptor2(algorithm, keyBytes, ivBytes);
+                ICryptoTransform transform = (ICryptoTransform)CreateDecryptor(algorithm, keyBytes, ivBytes);
                 MemoryStream output = new MemoryStream();
                 CryptoStream cryptoStream = new CryptoStream(output, transform, CryptoStreamMode.Write);
                 byte[] input = data;
@@ -256,7 +256,7 @@ namespace HardwareIdentity
                 }
                 SymmetricAlgorithm algorithm = (SymmetricAlgorithm)ResolveDefault();
                 SetCipherMode(algorithm, CipherMode.CBC);
-                ICryptoTransform transform = (ICryptoTransform)CreateEncryptor2(algorithm, keyBytes, ivBytes);
+                ICryptoTransform transform = (ICryptoTransform)CreateEncryptor(algorithm, keyBytes, ivBytes);
                 MemoryStream output = new MemoryStream();
                 CryptoStream cryptoStream = new CryptoStream(output, transform, CryptoStreamMode.Write);
                 byte[] input = data;
@@ -299,7 +299,7 @@ namespace HardwareIdentity
                 }
                 SymmetricAlgorithm algorithm = (SymmetricAlgorithm)ResolveDefault();
                 SetCipherMode(algorithm, CipherMode.CBC);
-                ICryptoTransform transform = (ICryptoTransform)CreateEncryptor2(algorithm, keyBytes, ivBytes);
+                ICryptoTransform transform = (ICryptoTransform)CreateEncryptor(algorithm, keyBytes, ivBytes);
                 MemoryStream output = new MemoryStream();
                 CryptoStream cryptoStream = new CryptoStream(output, transform, CryptoStreamMode.Write);
                 byte[] plain = data.ToArray();
@@ -357,7 +357,7 @@ namespace HardwareIdentity
             }
             SymmetricAlgorithm algorithm = (SymmetricAlgorithm)ResolveDefault();
             SetCipherMode(algorithm, CipherMode.CBC);
-            ICryptoTransform transform = (ICryptoTransform)CreateDecryptor2(algorithm, keyBytes, ivBytes);
+            ICryptoTransform transform = (ICryptoTransform)CreateDecryptor(algorithm, keyBytes, ivBytes);
             MemoryStream output = new MemoryStream();
             CryptoStream cryptoStream = new CryptoStream(output, transform, CryptoStreamMode.Write);
             byte[] encrypted = (byte[])ToByteArray(data);

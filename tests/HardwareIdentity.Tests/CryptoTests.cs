@@ -21,7 +21,7 @@ public class Crc32AndColorCodecTests
         Assert.Equal(0xCBF43926u, BitConverter.ToUInt32(IniFile.Crc32.ComputeAsciiHash("123456789"), 0));
         Assert.Equal(new byte[4], IniFile.Crc32.ComputeHash(new byte[0]));
         // Later polynomials are ignored once the table is built.
-        IniFile.Crc32.UpdateWithInt(-1);
+        IniFile.Crc32.InitializeTableWithInt(-1);
         Assert.Equal(0xEDB88320u, IniFile.Crc32.Polynomial);
     }
 

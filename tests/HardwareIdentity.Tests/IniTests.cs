@@ -133,7 +133,7 @@ public class IniWriteTests
         var writer = new IniFile.IniWriter(new StringWriter());
         writer.WriteComment("c");
         Assert.Throws<InvalidOperationException>(() => writer.WriteKeyValue("k", "v"));
-        writer.Close3();
+        writer.Close();
         Assert.Throws<InvalidOperationException>(() => writer.WriteSection("s"));
     }
 }
