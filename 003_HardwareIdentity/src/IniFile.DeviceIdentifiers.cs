@@ -17,13 +17,13 @@ namespace HardwareIdentity
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string FindDeviceIdentifier()
         {
-            if (cachedTextThreeLoaded)
+            if (cachedDeviceIdentifierLoaded)
             {
-                return cachedDeviceId;
+                return cachedDeviceIdentifier;
             }
             // The flag is set before the lookup runs, so a failed or empty lookup is never
-            // retried. Later calls return whatever cachedDeviceId holds at that point.
-            cachedTextThreeLoaded = true;
+            // retried. Later calls return whatever cachedDeviceIdentifier holds at that point.
+            cachedDeviceIdentifierLoaded = true;
             try
             {
                 ArrayList arrayList = new ArrayList();
@@ -72,8 +72,8 @@ namespace HardwareIdentity
                                 && !AreStringsEqual(objectValue.ToString().Trim(), string.Empty)
                                 && objectValue.ToString()[0] != Convert.ToChar(31))
                             {
-                                cachedDeviceId = (string)TrimText(objectValue.ToString());
-                                return cachedDeviceId;
+                                cachedDeviceIdentifier = (string)TrimText(objectValue.ToString());
+                                return cachedDeviceIdentifier;
                             }
                         }
                         // Only objects that reach this point without a usable value have their key
@@ -141,8 +141,8 @@ namespace HardwareIdentity
                                 }
                                 // Only values found in the second pass also have the decrypted
                                 // substring removed. Values returned by the first pass keep it.
-                                cachedDeviceId = (string)ReplaceText(TrimText(objectValue.ToString()), LicenseValidator.DecryptString(320), "");
-                                return cachedDeviceId;
+                                cachedDeviceIdentifier = (string)ReplaceText(TrimText(objectValue.ToString()), LicenseValidator.DecryptString(320), "");
+                                return cachedDeviceIdentifier;
                             }
                         }
                         finally
@@ -167,7 +167,7 @@ namespace HardwareIdentity
             {
                 // Any exception in either pass caches an empty string. The method still returns ""
                 // below.
-                cachedDeviceId = "";
+                cachedDeviceIdentifier = "";
             }
             // Reached when no value was found or when an exception was caught. The return value is
             // always empty here, even if nothing was stored in the cache.
@@ -179,9 +179,9 @@ namespace HardwareIdentity
         {
             // Runs once. If ResolveDriveSerialNumber throws, the resolved fallback string is cached and
             // returned on every later call.
-            if (!cachedTextFourLoaded)
+            if (!cachedDiskSerialNumberLoaded)
             {
-                cachedTextFourLoaded = true;
+                cachedDiskSerialNumberLoaded = true;
                 try
                 {
                     cachedDiskSerialNumber = (string)ResolveDriveSerialNumber();
@@ -202,13 +202,13 @@ namespace HardwareIdentity
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string FindSecondaryIdentifier()
         {
-            if (cachedTextFiveLoaded)
+            if (cachedSecondaryIdentifierLoaded)
             {
-                return cachedTextFive;
+                return cachedSecondaryIdentifier;
             }
             // Set before the lookup, as in FindDeviceIdentifier, so an empty or failed result
             // stays cached.
-            cachedTextFiveLoaded = true;
+            cachedSecondaryIdentifierLoaded = true;
             try
             {
                 ArrayList arrayList = new ArrayList();
@@ -289,8 +289,8 @@ namespace HardwareIdentity
                                 {
                                     break;
                                 }
-                                cachedTextFive = (string)TrimText(objectValue.ToString());
-                                return cachedTextFive;
+                                cachedSecondaryIdentifier = (string)TrimText(objectValue.ToString());
+                                return cachedSecondaryIdentifier;
                             }
                         }
                         finally
@@ -313,9 +313,9 @@ namespace HardwareIdentity
             }
             catch
             {
-                cachedTextFive = "";
+                cachedSecondaryIdentifier = "";
             }
-            // The return value is empty whenever no match was returned above. cachedTextFive keeps
+            // The return value is empty whenever no match was returned above. cachedSecondaryIdentifier keeps
             // whatever it held before unless an exception occurred.
             return "";
         }
@@ -326,10 +326,10 @@ namespace HardwareIdentity
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ReadFirstPropertyValue()
         {
-            if (!cachedTextSixLoaded)
+            if (!cachedFirstPropertyValueLoaded)
             {
                 // The flag is set after the try, so it is set even when the query throws. In that
-                // case cachedTextSix keeps its earlier value.
+                // case cachedFirstPropertyValue keeps its earlier value.
                 try
                 {
                     string text = string.Empty;
@@ -369,14 +369,14 @@ namespace HardwareIdentity
                             DisposeObject(managementObjectEnumerator);
                         }
                     }
-                    cachedTextSix = text;
+                    cachedFirstPropertyValue = text;
                 }
                 catch
                 {
                 }
-                cachedTextSixLoaded = true;
+                cachedFirstPropertyValueLoaded = true;
             }
-            return cachedTextSix;
+            return cachedFirstPropertyValue;
         }
 
         /// <summary>
@@ -386,7 +386,7 @@ namespace HardwareIdentity
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ReadClassPropertyValue()
         {
-            if (!cachedTextSevenLoaded)
+            if (!cachedClassPropertyValueLoaded)
             {
                 string text = string.Empty;
                 try
@@ -433,10 +433,10 @@ namespace HardwareIdentity
                 {
                 }
                 // Stored whether or not the query succeeded, so a failure caches an empty string.
-                cachedTextSeven = text;
-                cachedTextSevenLoaded = true;
+                cachedClassPropertyValue = text;
+                cachedClassPropertyValueLoaded = true;
             }
-            return cachedTextSeven;
+            return cachedClassPropertyValue;
         }
 
         /// <summary>
@@ -446,7 +446,7 @@ namespace HardwareIdentity
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ReadTrimmedPropertyValue()
         {
-            if (!cachedTextEightLoaded)
+            if (!cachedTrimmedPropertyValueLoaded)
             {
                 try
                 {
@@ -491,19 +491,19 @@ namespace HardwareIdentity
                         }
                     }
                     // Reached only if enumeration completes. On an outer exception,
-                    // cachedTextEight keeps its earlier value, but the flag below is still set.
-                    cachedTextEight = text;
+                    // cachedTrimmedPropertyValue keeps its earlier value, but the flag below is still set.
+                    cachedTrimmedPropertyValue = text;
                 }
                 catch
                 {
                 }
-                cachedTextEightLoaded = true;
+                cachedTrimmedPropertyValueLoaded = true;
             }
-            if (AreStringsEqual(cachedTextEight, string.Empty))
+            if (AreStringsEqual(cachedTrimmedPropertyValue, string.Empty))
             {
-                cachedTextEight = "";
+                cachedTrimmedPropertyValue = "";
             }
-            return cachedTextEight;
+            return cachedTrimmedPropertyValue;
         }
     }
 }

@@ -172,14 +172,14 @@ namespace HardwareIdentity
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string ReadDeviceId()
         {
-            if (cachedTextOneLoaded)
+            if (cachedDeviceIdLoaded)
             {
-                return cachedDeviceId2;
+                return cachedDeviceId;
             }
 
             // The loaded flag is set before the query, so a failure below still counts as loaded
             // and later calls return "" without retrying.
-            cachedTextOneLoaded = true;
+            cachedDeviceIdLoaded = true;
             try
             {
                 string text = string.Empty;
@@ -270,24 +270,24 @@ namespace HardwareIdentity
                 {
                     text = "";
                 }
-                cachedDeviceId2 = text;
-                if (GetStringLength(cachedDeviceId2) > 0)
+                cachedDeviceId = text;
+                if (GetStringLength(cachedDeviceId) > 0)
                 {
-                    string value = cachedDeviceId2;
+                    string value = cachedDeviceId;
                     // Only the part after the last backslash is kept. For example, "A\B\C" becomes
                     // "C", and a value with no backslash is kept whole.
                     char[] separator = new[] { '\\' };
                     strArray = (string[])SplitText(value, separator);
-                    cachedDeviceId2 = strArray[strArray.Length - 1];
+                    cachedDeviceId = strArray[strArray.Length - 1];
                 }
             }
             catch
             {
                 // Any failure in creating or enumerating the management query leaves the cached
                 // value as "".
-                cachedDeviceId2 = "";
+                cachedDeviceId = "";
             }
-            return cachedDeviceId2;
+            return cachedDeviceId;
         }
 
         /// <summary>
@@ -297,14 +297,14 @@ namespace HardwareIdentity
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string ReadSerialNumber()
         {
-            if (cachedTextTwoLoaded)
+            if (cachedSerialNumberLoaded)
             {
                 return cachedSerialNumber;
             }
 
             // The flag is set before the query, so an empty or failed result is cached for the
             // rest of the process.
-            cachedTextTwoLoaded = true;
+            cachedSerialNumberLoaded = true;
             try
             {
                 string text = string.Empty;

@@ -10,7 +10,7 @@ namespace HardwareIdentity
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string QueryManagementIdentity()
         {
-            if (!cachedTextNineLoaded)
+            if (!cachedIdentityLoaded)
             {
                 try
                 {
@@ -75,7 +75,7 @@ namespace HardwareIdentity
                 catch
                 {
                 }
-                cachedTextNineLoaded = true;
+                cachedIdentityLoaded = true;
             }
             if (cachedIdentity == String.Empty)
             {
@@ -87,34 +87,34 @@ namespace HardwareIdentity
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string BuildCompositeValue()
         {
-            if (!cachedTextTenLoaded)
+            if (!cachedCompositeValueLoaded)
             {
                 try
                 {
                     // The order of the parts matters: swapping them yields a different composite
                     // string for the same machine.
-                    cachedTextTen = String.Concat((string)ResolveCompositeFirstPart(), (string)ResolveObject(990), (string)ResolveCompositeSecondPart());
+                    cachedCompositeValue = String.Concat((string)ResolveCompositeFirstPart(), (string)ResolveObject(990), (string)ResolveCompositeSecondPart());
                 }
                 catch
                 {
                 }
-                cachedTextTenLoaded = true;
+                cachedCompositeValueLoaded = true;
             }
-            if (AreStringsEqual(cachedTextTen, String.Empty))
+            if (AreStringsEqual(cachedCompositeValue, String.Empty))
             {
-                cachedTextTen = "";
+                cachedCompositeValue = "";
             }
-            return cachedTextTen;
+            return cachedCompositeValue;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string JoinInfoParts()
         {
-            if (!cachedTextElevenLoaded)
+            if (!cachedJoinedInfoPartsLoaded)
             {
                 try
                 {
-                    cachedTextEleven = (string)ConcatStringArray(new string[]
+                    cachedJoinedInfoParts = (string)ConcatStringArray(new string[]
                     {
                         (string)ResolveCompositeFirstPart(),
                         (string)ResolveObject(990),
@@ -126,24 +126,24 @@ namespace HardwareIdentity
                 catch
                 {
                 }
-                cachedTextElevenLoaded = true;
+                cachedJoinedInfoPartsLoaded = true;
             }
-            if (AreStringsEqual(cachedTextEleven, String.Empty))
+            if (AreStringsEqual(cachedJoinedInfoParts, String.Empty))
             {
-                cachedTextEleven = "";
+                cachedJoinedInfoParts = "";
             }
-            return cachedTextEleven;
+            return cachedJoinedInfoParts;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetLazyValue()
         {
-            if (!cachedTextTwelveLoaded)
+            if (!cachedQueriedFirstPropertyLoaded)
             {
-                cachedTextTwelve = (string)ResolveQueriedFirstProperty();
-                cachedTextTwelveLoaded = true;
+                cachedQueriedFirstProperty = (string)ResolveQueriedFirstProperty();
+                cachedQueriedFirstPropertyLoaded = true;
             }
-            return cachedTextTwelve;
+            return cachedQueriedFirstProperty;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -208,12 +208,12 @@ namespace HardwareIdentity
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ResolveCachedText()
         {
-            if (!cachedTextThirteenLoaded)
+            if (!cachedFoundPropertyValueLoaded)
             {
-                cachedTextThirteen = (string)ResolveFoundPropertyValue();
-                cachedTextThirteenLoaded = true;
+                cachedFoundPropertyValue = (string)ResolveFoundPropertyValue();
+                cachedFoundPropertyValueLoaded = true;
             }
-            return cachedTextThirteen;
+            return cachedFoundPropertyValue;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -273,12 +273,12 @@ namespace HardwareIdentity
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetFallbackValue()
         {
-            if (!cachedTextFourteenLoaded)
+            if (!cachedPropertyFallbackLoaded)
             {
-                cachedTextFourteen = QueryPropertyFallback();
-                cachedTextFourteenLoaded = true;
+                cachedPropertyFallback = QueryPropertyFallback();
+                cachedPropertyFallbackLoaded = true;
             }
-            return cachedTextFourteen;
+            return cachedPropertyFallback;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

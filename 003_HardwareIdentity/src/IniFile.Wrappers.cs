@@ -61,34 +61,34 @@ internal sealed partial class IniFile
         // These resets run after RunStartup, so any value it stored in these fields is overwritten
         // here. Each text field has a matching Loaded flag. False with an empty string means the
         // value has not been read yet.
-        cachedDeviceId2 = "";
-        cachedTextOneLoaded = false;
-        cachedSerialNumber = "";
-        cachedTextTwoLoaded = false;
         cachedDeviceId = "";
-        cachedTextThreeLoaded = false;
+        cachedDeviceIdLoaded = false;
+        cachedSerialNumber = "";
+        cachedSerialNumberLoaded = false;
+        cachedDeviceIdentifier = "";
+        cachedDeviceIdentifierLoaded = false;
         cachedDiskSerialNumber = "";
-        cachedTextFourLoaded = false;
-        cachedTextFive = "";
-        cachedTextFiveLoaded = false;
-        cachedTextSix = "";
-        cachedTextSixLoaded = false;
-        cachedTextSeven = "";
-        cachedTextSevenLoaded = false;
-        cachedTextEight = "";
-        cachedTextEightLoaded = false;
+        cachedDiskSerialNumberLoaded = false;
+        cachedSecondaryIdentifier = "";
+        cachedSecondaryIdentifierLoaded = false;
+        cachedFirstPropertyValue = "";
+        cachedFirstPropertyValueLoaded = false;
+        cachedClassPropertyValue = "";
+        cachedClassPropertyValueLoaded = false;
+        cachedTrimmedPropertyValue = "";
+        cachedTrimmedPropertyValueLoaded = false;
         cachedIdentity = "";
-        cachedTextNineLoaded = false;
-        cachedTextTen = "";
-        cachedTextTenLoaded = false;
-        cachedTextEleven = "";
-        cachedTextElevenLoaded = false;
-        cachedTextTwelve = "";
-        cachedTextTwelveLoaded = false;
-        cachedTextThirteen = "";
-        cachedTextThirteenLoaded = false;
-        cachedTextFourteen = "";
-        cachedTextFourteenLoaded = false;
+        cachedIdentityLoaded = false;
+        cachedCompositeValue = "";
+        cachedCompositeValueLoaded = false;
+        cachedJoinedInfoParts = "";
+        cachedJoinedInfoPartsLoaded = false;
+        cachedQueriedFirstProperty = "";
+        cachedQueriedFirstPropertyLoaded = false;
+        cachedFoundPropertyValue = "";
+        cachedFoundPropertyValueLoaded = false;
+        cachedPropertyFallback = "";
+        cachedPropertyFallbackLoaded = false;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -19,61 +19,61 @@ namespace HardwareIdentity
 
         private string secondaryIv = "";
 
-        private static string cachedDeviceId2;
+        private static string cachedDeviceId;
 
-        private static bool cachedTextOneLoaded;
+        private static bool cachedDeviceIdLoaded;
 
         private static string cachedSerialNumber;
 
-        private static bool cachedTextTwoLoaded;
+        private static bool cachedSerialNumberLoaded;
 
-        private static string cachedDeviceId;
+        private static string cachedDeviceIdentifier;
 
-        private static bool cachedTextThreeLoaded;
+        private static bool cachedDeviceIdentifierLoaded;
 
         private static string cachedDiskSerialNumber;
 
-        private static bool cachedTextFourLoaded;
+        private static bool cachedDiskSerialNumberLoaded;
 
-        private static string cachedTextFive;
+        private static string cachedSecondaryIdentifier;
 
-        private static bool cachedTextFiveLoaded;
+        private static bool cachedSecondaryIdentifierLoaded;
 
-        private static string cachedTextSix;
+        private static string cachedFirstPropertyValue;
 
-        private static bool cachedTextSixLoaded;
+        private static bool cachedFirstPropertyValueLoaded;
 
-        private static string cachedTextSeven;
+        private static string cachedClassPropertyValue;
 
-        private static bool cachedTextSevenLoaded;
+        private static bool cachedClassPropertyValueLoaded;
 
-        private static string cachedTextEight;
+        private static string cachedTrimmedPropertyValue;
 
-        private static bool cachedTextEightLoaded;
+        private static bool cachedTrimmedPropertyValueLoaded;
 
         private static string cachedIdentity;
 
-        private static bool cachedTextNineLoaded;
+        private static bool cachedIdentityLoaded;
 
-        private static string cachedTextTen;
+        private static string cachedCompositeValue;
 
-        private static bool cachedTextTenLoaded;
+        private static bool cachedCompositeValueLoaded;
 
-        private static string cachedTextEleven;
+        private static string cachedJoinedInfoParts;
 
-        private static bool cachedTextElevenLoaded;
+        private static bool cachedJoinedInfoPartsLoaded;
 
-        private static string cachedTextTwelve;
+        private static string cachedQueriedFirstProperty;
 
-        private static bool cachedTextTwelveLoaded;
+        private static bool cachedQueriedFirstPropertyLoaded;
 
-        private static string cachedTextThirteen;
+        private static string cachedFoundPropertyValue;
 
-        private static bool cachedTextThirteenLoaded;
+        private static bool cachedFoundPropertyValueLoaded;
 
-        private static string cachedTextFourteen;
+        private static string cachedPropertyFallback;
 
-        private static bool cachedTextFourteenLoaded;
+        private static bool cachedPropertyFallbackLoaded;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal void LoadKeyMaterial()
