@@ -114,12 +114,12 @@ public static byte[] ComputeHash(byte[] data)
 }
 public static byte[] ComputeAsciiHash(string text)
 {
-	return (byte[])ComputeStringHash(text, Encoding.ASCII);
+	return ComputeStringHash(text, Encoding.ASCII);
 }
 public static string ToHexString(string text)
 {
 	string result = "";
-	byte[] hash = (byte[])ComputeStringHash(text, Encoding.ASCII);
+	byte[] hash = ComputeStringHash(text, Encoding.ASCII);
 	for (int index = 0; index < hash.Length; index++)
 	{
 		result += hash[index].ToString(LicenseValidator.DecryptString(996));
@@ -128,8 +128,8 @@ public static string ToHexString(string text)
 }
 public static byte[] ComputeStringHash(string text, Encoding encoding)
 {
-	byte[] bytes = (byte[])encoding.GetBytes(text);
-	return (byte[])ComputeHash(bytes);
+	byte[] bytes = encoding.GetBytes(text);
+	return ComputeHash(bytes);
 }
 #endregion
 }

@@ -38,7 +38,7 @@ namespace HardwareIdentity
                 // State is cleared after the source bytes are taken and before hashing, so the
                 // hash is not computed over state left from an earlier call.
                 Crc32.FeedPolynomial();
-                byte[] hash = (byte[])Crc32.ComputeAsciiHash(key);
+                byte[] hash = Crc32.ComputeAsciiHash(key);
                 string text = "";
                 for (int i = 0; i < hash.Length; i++)
                     text += hash[i].ToString((string)ResolveObject(996));
@@ -72,7 +72,7 @@ namespace HardwareIdentity
                 string key = (string)BuildSummaryText(includeFirstProperty, includeIdentity, includeJoinedInfoParts, includeDiskSerial);
                 byte[] keyBytes = (byte[])ConvertToBytes(key);
                 Crc32.FeedPolynomial();
-                byte[] hash = (byte[])Crc32.ComputeAsciiHash(key);
+                byte[] hash = Crc32.ComputeAsciiHash(key);
                 string text = "";
                 for (int i = 0; i < hash.Length; i++)
                     text += hash[i].ToString(LicenseValidator.DecryptString(996));
@@ -100,7 +100,7 @@ namespace HardwareIdentity
                 string key = (string)BuildDetailText(includeFirstProperty, includeIdentity, includeJoinedInfoParts, includeDeviceId);
                 byte[] keyBytes = (byte[])ConvertToBytes(key);
                 Crc32.FeedPolynomial();
-                byte[] hash = (byte[])Crc32.ComputeAsciiHash(key);
+                byte[] hash = Crc32.ComputeAsciiHash(key);
                 string text = "";
                 for (int i = 0; i < hash.Length; i++)
                     text = (string)ConcatStrings(text, hash[i].ToString((string)ResolveObject(996)));

@@ -156,7 +156,7 @@ namespace HardwareIdentity
                 }
                 finally
                 {
-                    IDisposable disposable = (object)listEnumerator as IDisposable;
+                    IDisposable disposable = listEnumerator as IDisposable;
                     if (disposable != null)
                     {
                         disposable.Dispose();
@@ -217,7 +217,7 @@ namespace HardwareIdentity
                 {
                     while (MoveNextObject(managementObjectEnumerator))
                     {
-                        ManagementObject managementObject = (ManagementObject)(object)managementObjectEnumerator.Current;
+                        ManagementObject managementObject = (ManagementObject)managementObjectEnumerator.Current;
                         if (GetPropertyValueByName(managementObject, ResolveObject(1254)) == null)
                         {
                             continue;
@@ -304,7 +304,7 @@ namespace HardwareIdentity
                 }
                 finally
                 {
-                    IDisposable disposable = (object)listEnumerator as IDisposable;
+                    IDisposable disposable = listEnumerator as IDisposable;
                     if (disposable != null)
                     {
                         DisposeObject(disposable);

@@ -148,7 +148,7 @@ namespace HardwareIdentity {
                         object format = FormatNumber(2736);
                         // The arguments go to the format in this order: base message, then
                         // Column(), then Line().
-                        object[] args = new object[] {GetMessageOf(this), (object)Column(), (object)Line()};
+                        object[] args = new object[] {GetMessageOf(this), Column(), Line()};
                         return (string)FormatWith(culture, format, args);
                     }
                 }

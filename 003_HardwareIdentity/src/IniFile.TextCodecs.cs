@@ -108,12 +108,12 @@ namespace HardwareIdentity {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string ToHexString() {
             byte[] report = BuildHardwareReport();
-            string @string = "";
+            string hex = "";
             // Each byte is formatted on its own and the pieces are appended in order, so the
             // output length depends on the format used for each byte.
             for (int i = 0; i < report.Length; i++)
-                @string += report[i].ToString((string)ResolveObject(1632));
-            return @string;
+                hex += report[i].ToString((string)ResolveObject(1632));
+            return hex;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -159,14 +159,14 @@ namespace HardwareIdentity {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string BytesToHex(byte[] bytes) {
-            String latest = "";
+            string hex = "";
 
             // An empty array gives an empty string. A null array throws when its length is read.
             for (int i = 0; i < bytes.Length; i++) {
-                latest += bytes[i].ToString(StringTable.LicenseValidator.DecryptString(1632));
+                hex += bytes[i].ToString(StringTable.LicenseValidator.DecryptString(1632));
             }
 
-            return latest;
+            return hex;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

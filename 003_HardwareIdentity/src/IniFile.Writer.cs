@@ -210,7 +210,7 @@ namespace HardwareIdentity
 
             internal static string LookupString(int id)
             {
-                return (string)LicenseValidator.DecryptString(id);
+                return LicenseValidator.DecryptString(id);
             }
 
             internal static int GetBuilderLength(object builder)
