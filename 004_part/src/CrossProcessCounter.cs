@@ -65,7 +65,7 @@ internal sealed class CrossProcessCounter
     {
         try
         {
-            Inner(count);
+            Save(count);
         }
         catch (Exception e)
         {
@@ -77,7 +77,7 @@ internal sealed class CrossProcessCounter
     {
         try
         {
-            return GetInner();
+            return Load();
         }
         catch (Exception e)
         {
@@ -89,7 +89,7 @@ internal sealed class CrossProcessCounter
         return int.MaxValue;
     }
 
-    private void Inner(int count)
+    private void Save(int count)
     {
         using var mutex = new Mutex(false, _mutexName);
         bool locked = false;
@@ -115,7 +115,7 @@ internal sealed class CrossProcessCounter
         }
     }
 
-    private int GetInner()
+    private int Load()
     {
         using var mutex = new Mutex(false, _mutexName);
         bool locked = false;

@@ -17,9 +17,9 @@ internal sealed class ResultQueue
     public bool IsEmpty()
         => _storage.IsEmpty;
 
-    public bool TryTake(out QueueItem trace)
+    public bool TryTake(out QueueItem item)
     {
-        if (!_storage.TryDequeue(out trace))
+        if (!_storage.TryDequeue(out item))
         {
             return false;
         }
@@ -27,13 +27,13 @@ internal sealed class ResultQueue
         return true;
     }
 
-    public void Enqueue(QueueItem group)
+    public void Enqueue(QueueItem item)
     {
         // While disabled, incoming items are dropped silently rather than buffered.
         if (!_isWorking)
             return;
 
-        _storage.Enqueue(group);
+        _storage.Enqueue(item);
 
         // Oldest items are discarded first, so the newest 100 survive; e.g. the 101st enqueue
         // drops the first.
