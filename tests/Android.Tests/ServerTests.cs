@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Http;
 using Xunit;
 
 /// <summary>
-/// The stand-in and the server, started once for the tool calls (M2-M7).
+/// The stand-in and the server, started once for the tool calls.
 /// </summary>
 public sealed class StandInFixture : IDisposable
 {
