@@ -33,9 +33,9 @@ namespace HardwareIdentity
                 ICryptoTransform transform = algorithm.CreateDecryptor(keyBytes, iv);
                 using(CryptoStream crypto = new CryptoStream(output, transform, CryptoStreamMode.Write)) {
                     data = input.ToArray();
-crypto.Write(data, 0, data.Length);
-crypto.FlushFinalBlock();
-result = output.ToArray();
+                    crypto.Write(data, 0, data.Length);
+                    crypto.FlushFinalBlock();
+                    result = output.ToArray();
                 }
             }
             return result;
@@ -55,9 +55,9 @@ result = output.ToArray();
             byte[] result;
             using(MemoryStream output = new MemoryStream()) {
                 using(CryptoStream crypto = new CryptoStream(output, transform, CryptoStreamMode.Write)) {
-crypto.Write(data, 0, data.Length);
-crypto.FlushFinalBlock();
-result = output.ToArray();
+                    crypto.Write(data, 0, data.Length);
+                    crypto.FlushFinalBlock();
+                    result = output.ToArray();
                 }
             }
             return result;
@@ -77,9 +77,9 @@ result = output.ToArray();
             byte[] result;
             using(MemoryStream output = new MemoryStream()) {
                 using(CryptoStream crypto = new CryptoStream(output, transform, CryptoStreamMode.Write)) {
-crypto.Write(data, 0, data.Length);
-crypto.FlushFinalBlock();
-result = output.ToArray();
+                    crypto.Write(data, 0, data.Length);
+                    crypto.FlushFinalBlock();
+                    result = output.ToArray();
                 }
             }
             return result;
@@ -118,9 +118,9 @@ result = output.ToArray();
                 ICryptoTransform transform = algorithm.CreateDecryptor(key, iv);
                 MemoryStream output = new MemoryStream();
                 using(CryptoStream crypto = new CryptoStream(output, transform, CryptoStreamMode.Write)) {
-byte[] data = input.ToArray();
-crypto.Write(data, 0, data.Length);
-crypto.FlushFinalBlock();
+                    byte[] data = input.ToArray();
+                    crypto.Write(data, 0, data.Length);
+                    crypto.FlushFinalBlock();
                 }
                 return output;
             } catch(Exception) {
@@ -132,51 +132,51 @@ crypto.FlushFinalBlock();
         {
             Document document = new Document();
             using(ManagementClass managementClass = new ManagementClass(StringTable.LicenseValidator.DecryptString(740))) {
-ManagementObjectCollection instances = managementClass.GetInstances();
-foreach(ManagementObject instance in instances) {
-    ReportNode node = new ReportNode(StringTable.LicenseValidator.DecryptString(764));
-    AddEntry(node, StringTable.LicenseValidator.DecryptString(776), 
-    instance[StringTable.LicenseValidator.DecryptString(776)] == null ? "" :
-    instance[StringTable.LicenseValidator.DecryptString(776)].ToString(), "");
-    AddEntry(node, StringTable.LicenseValidator.DecryptString(804), 
-    instance[StringTable.LicenseValidator.DecryptString(804)] == null ? "" :
-    instance[StringTable.LicenseValidator.DecryptString(804)].ToString(), "");
-    AddEntry(node, StringTable.LicenseValidator.DecryptString(822), 
-    instance[StringTable.LicenseValidator.DecryptString(822)] == null ? "" :
-    instance[StringTable.LicenseValidator.DecryptString(822)].ToString(), "");
-    AddItem(GetSections(document), node);
-}
+                ManagementObjectCollection instances = managementClass.GetInstances();
+                foreach(ManagementObject instance in instances) {
+                    ReportNode node = new ReportNode(StringTable.LicenseValidator.DecryptString(764));
+                    AddEntry(node, StringTable.LicenseValidator.DecryptString(776), 
+                        instance[StringTable.LicenseValidator.DecryptString(776)] == null ? "" :
+                        instance[StringTable.LicenseValidator.DecryptString(776)].ToString(), "");
+                    AddEntry(node, StringTable.LicenseValidator.DecryptString(804), 
+                        instance[StringTable.LicenseValidator.DecryptString(804)] == null ? "" :
+                        instance[StringTable.LicenseValidator.DecryptString(804)].ToString(), "");
+                    AddEntry(node, StringTable.LicenseValidator.DecryptString(822), 
+                        instance[StringTable.LicenseValidator.DecryptString(822)] == null ? "" :
+                        instance[StringTable.LicenseValidator.DecryptString(822)].ToString(), "");
+                    AddItem(GetSections(document), node);
+                }
             }
             using(ManagementClass managementClass = new ManagementClass(StringTable.LicenseValidator.DecryptString(860))) {
-ManagementObjectCollection instances = managementClass.GetInstances();
-foreach(ManagementObject instance in instances) {
-    ReportNode node = new ReportNode(StringTable.LicenseValidator.DecryptString(894));
-    AddEntry(node, StringTable.LicenseValidator.DecryptString(776), 
-    instance[StringTable.LicenseValidator.DecryptString(776)] == null ? "" :
-    instance[StringTable.LicenseValidator.DecryptString(776)].ToString(), "");
-    AddItem(GetSections(document), node);
-}
+                ManagementObjectCollection instances = managementClass.GetInstances();
+                foreach(ManagementObject instance in instances) {
+                    ReportNode node = new ReportNode(StringTable.LicenseValidator.DecryptString(894));
+                    AddEntry(node, StringTable.LicenseValidator.DecryptString(776), 
+                        instance[StringTable.LicenseValidator.DecryptString(776)] == null ? "" :
+                        instance[StringTable.LicenseValidator.DecryptString(776)].ToString(), "");
+                    AddItem(GetSections(document), node);
+                }
             }
             using(ManagementClass managementClass = new ManagementClass(StringTable.LicenseValidator.DecryptString(908))) {
-ManagementObjectCollection instances = managementClass.GetInstances();
-foreach(ManagementObject instance in instances) {
-    ReportNode node = new ReportNode(StringTable.LicenseValidator.DecryptString(942));
-    AddEntry(node, StringTable.LicenseValidator.DecryptString(776), 
-    instance[StringTable.LicenseValidator.DecryptString(776)] == null ? "" :
-    instance[StringTable.LicenseValidator.DecryptString(776)].ToString(), "");
-    AddEntry(node, StringTable.LicenseValidator.DecryptString(28), 
-    instance[StringTable.LicenseValidator.DecryptString(28)] == null ? "" :
-    instance[StringTable.LicenseValidator.DecryptString(28)].ToString(), "");
-    AddEntry(node, StringTable.LicenseValidator.DecryptString(964), 
-    instance[StringTable.LicenseValidator.DecryptString(964)] == null ? "" :
-    instance[StringTable.LicenseValidator.DecryptString(964)].ToString(), "");
-    AddItem(GetSections(document), node);
-}
+                ManagementObjectCollection instances = managementClass.GetInstances();
+                foreach(ManagementObject instance in instances) {
+                    ReportNode node = new ReportNode(StringTable.LicenseValidator.DecryptString(942));
+                    AddEntry(node, StringTable.LicenseValidator.DecryptString(776), 
+                        instance[StringTable.LicenseValidator.DecryptString(776)] == null ? "" :
+                        instance[StringTable.LicenseValidator.DecryptString(776)].ToString(), "");
+                    AddEntry(node, StringTable.LicenseValidator.DecryptString(28), 
+                        instance[StringTable.LicenseValidator.DecryptString(28)] == null ? "" :
+                        instance[StringTable.LicenseValidator.DecryptString(28)].ToString(), "");
+                    AddEntry(node, StringTable.LicenseValidator.DecryptString(964), 
+                        instance[StringTable.LicenseValidator.DecryptString(964)] == null ? "" :
+                        instance[StringTable.LicenseValidator.DecryptString(964)].ToString(), "");
+                    AddItem(GetSections(document), node);
+                }
             }
             System.IO.MemoryStream stream = new System.IO.MemoryStream();
             using(StreamWriter writer = new StreamWriter(stream)) {
-WriteTo(document, writer);
-return stream.ToArray();
+                WriteTo(document, writer);
+                return stream.ToArray();
             }
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
