@@ -64,7 +64,7 @@ namespace HardwareIdentity
             }
 
             /// <summary>
-            /// Same layout as BuildKeyOne, but the source string comes from BuildOptions, so the
+            /// Same layout as BuildKeyOne, but the source string comes from BuildSummaryText, so the
             /// same flags give a different code.
             /// </summary>
             internal static string BuildKeyTwo(bool includeFirstProperty, bool includeIdentity, bool includeJoinedInfoParts, bool includeDiskSerial)
@@ -93,7 +93,7 @@ namespace HardwareIdentity
             }
 
             /// <summary>
-            /// Same layout again, with the source string from BuildDescriptor.
+            /// Same layout again, with the source string from BuildDetailText.
             /// </summary>
             internal static string BuildKeyThree(bool includeFirstProperty, bool includeIdentity, bool includeJoinedInfoParts, bool includeDeviceId)
             {
